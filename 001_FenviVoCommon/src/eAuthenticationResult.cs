@@ -1,0 +1,13 @@
+namespace FenviVo.Common
+{
+	/// <summary>
+	/// Summary description for eAuthenticationResult.
+	/// </summary>
+	public enum eAuthenticationResult
+	{ 
+		rOk,
+		rInvalidLogin,
+		rInvalidPassword,
+		rInvalidStationIdentifier
+	}
+}

@@ -1,0 +1,61 @@
+namespace FenviVo.Grabber
+{
+	using FenviVo.Generic;
+	using FenviVo.Common;
+	using FenviVo.Events;
+	using FenviVo.Net;
+
+	/// <summary>
+	/// Description of DisabledState.
+	/// </summary>
+	internal class DisabledState : ConnectedState
+	{
+		public static DisabledState GetInstance() {
+			if ( null == _this ) {
+				_this = new DisabledState(GrabControl.eState.sDisabled);
+			}
+			return _this;
+		}
+		protected DisabledState(GrabControl.eState state):base(state){}
+		protected static DisabledState _this = null;
+
+		public override void Init(GrabControl app) {
+            Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
+			_app = app;
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiControlStateChanged, (byte)_state));
+		}
+		public override void UnInit() {
+            Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
+        }
+		public override void HandleNetEvent(object sender, NetEventArgs e) {
+			switch ( NetMessage.ExtractID(e.Data) ) {
+				case PingReply.ID :
+					PingReply pingr = new PingReply(e.Data);
+					if ( pingr.IsValid ) {
+						switch ( pingr.OriginatorType ) {
+							case eOriginatorType.Server :
+								_app.HandlePingReply(pingr);
+								switch ( pingr.UserAccountStatus ) {
+									case eUserAccountStatus.Registered :
+										_app.SetState( RegistrationState.GetInstance() );
+										break;
+									case eUserAccountStatus.Confirmed :
+									case eUserAccountStatus.VIP :
+										_app.SetState( AuthenticationState.GetInstance() );
+										break;
+									case eUserAccountStatus.OnHold :
+										_app.SetState( RechargeState.GetInstance() );
+										break;
+								}
+								break;
+						}
+					}
+					break;
+			}
+		}
+		public override void HandleUIEvent(object sender, UIEventArgs e) {}
+		public override void HandleInternalEvent(object sender, InternalEventArgs e) {}
+		public override void HandleErrorEvent(object sender, ErrorEventArgs e) {}
+		public override string ToString() { return "DisabledState"; }
+	}
+}

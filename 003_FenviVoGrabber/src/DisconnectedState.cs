@@ -1,0 +1,73 @@
+namespace FenviVo.Grabber
+{
+    using System.Windows.Forms;
+    using FenviVo.Generic;
+	using FenviVo.Common;
+	using FenviVo.Events;
+	using FenviVo.Net;
+
+	/// <summary>
+	/// Description of DisconnectedState.
+	/// </summary>
+	internal class DisconnectedState : AppState
+	{
+		public static DisconnectedState GetInstance() {
+			if ( null == _this ) {
+				_this = new DisconnectedState(GrabControl.eState.sDisconnected);
+			}
+			return _this;
+		}
+		protected DisconnectedState(GrabControl.eState state):base(state){}
+		protected static DisconnectedState _this = null;
+
+		public override void Init(GrabControl app) {
+            Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
+			_app = app;
+			_app.StopScheduledTasks();
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiStatusStrip, "Connecting..."));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiControlStateChanged, (byte)_state));
+		}
+		public override void UnInit() {
+            Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
+        }
+		public override void HandleNetEvent(object sender, NetEventArgs e) {
+			switch ( NetMessage.ExtractID(e.Data) ) {
+				case PingReply.ID :
+					PingReply pingr = new PingReply(e.Data);
+					if ( pingr.IsValid ) {
+						switch ( pingr.OriginatorType ) {
+							case eOriginatorType.Server :
+								_app.HandlePingReply(pingr);
+								if ( eVersionUpdateStatus.Recommended == pingr.VersionUpdate ) {
+                                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiShowNotificationBalloon, new Notification("Newer version available, visit homepage for details", 20000)));
+								}
+								switch ( pingr.UserAccountStatus ) {
+									case eUserAccountStatus.Registered :
+										_app.SetState( RegistrationState.GetInstance() );
+										break;
+									case eUserAccountStatus.Confirmed :
+									case eUserAccountStatus.VIP :
+										_app.SetState( AuthenticationState.GetInstance() );
+										break;
+									case eUserAccountStatus.Blocked :
+										_app.SetState( DisabledState.GetInstance() );
+										break;
+									case eUserAccountStatus.OnHold :
+										_app.SetState( RechargeState.GetInstance() );
+										break;
+								}
+								break;
+						}
+					}
+					break;
+			}
+		}
+		public override void HandleUIEvent(object sender, UIEventArgs e) {
+			// default handling
+			base.HandleUIEvent(sender, e);
+		}
+		public override void HandleInternalEvent(object sender, InternalEventArgs e) {}
+		public override void HandleErrorEvent(object sender, ErrorEventArgs e) {}
+		public override string ToString() { return "DisconnectedState"; }
+	}
+}

@@ -1,0 +1,114 @@
+using System;
+
+using FenviVo.Net;
+using FenviVo.Events;
+using FenviVo.Generic;
+using FenviVo.Common;
+
+namespace FenviVo.Grabber
+{
+	internal class ReadyState : ConnectedState
+	{
+		protected DateTime _lastExpirationNotification = DateTime.Now.Subtract(TimeSpan.FromDays(10));
+
+		public static ReadyState GetInstance()
+		{
+			if(_this == null)
+			{
+				_this = new ReadyState(GrabControl.eState.sReady);
+			}
+			return _this;
+		}
+		
+		protected ReadyState(GrabControl.eState state) : base(state) { }
+		public override void Init(GrabControl app)
+		{
+			Logger.WriteLog("Entering " + this, (UInt64)Logger.eLogCommon.Journal);
+			_lastExpirationNotification = DateTime.Now.Subtract(TimeSpan.FromDays(10));
+			_app = app;
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StateLine, (byte)_state));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Ready"));
+			_app.NetHandler.SendMessageToPresenceServer(new ExternalIpReq(eOriginatorType.Grabber));
+		}
+		
+		public override void UnInit()
+		{
+			Logger.WriteLog("Leaving " + this, (UInt64)Logger.eLogCommon.Journal);
+		}
+		
+		public override void HandleNetEvent(object sender, NetEventArgs e)
+		{
+			base.HandleNetEvent(sender, e);
+			UInt16 msgId = NetMessage.ExtractID(e.Data);
+			switch(msgId)
+			{
+				case (UInt16)ePresenceServerMessages.PingReplyMsg:
+				{
+					PingReply msg = new PingReply(e.Data);
+					
+					if(msg.IsValid && eOriginatorType.PresenceServer == msg.OriginatorType)
+					{
+						_app.HandlePingReply(msg);
+						if(!msg.Authenticated)
+						{
+							_app.SetState(AuthenticationState.GetInstance());
+						}
+						switch((eUserAccountStatus)msg.UserAccountStatus)
+						{
+							case eUserAccountStatus.Active:
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, String.Format("{0}",UserInfo.ServiceTypes[(int)msg.ServiceType])));
+								break;
+							case eUserAccountStatus.AboutToExpire:
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Service is about to expire"));
+								if(DateTime.Now.Subtract(_lastExpirationNotification).CompareTo(TimeSpan.FromHours(12)) >= 0)
+								{
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ShowNotification, new Notification("Service is about to expire", -1, Notification.eType.NotifyingMessage)));
+									_lastExpirationNotification = DateTime.Now;
+								}
+								break;
+							case eUserAccountStatus.Expired:
+								_app.SetState(RechargeState.GetInstance());
+								break;
+							case eUserAccountStatus.Missing:
+								_app.SetState(DisabledState.GetInstance());
+								break;
+							case eUserAccountStatus.Unknown:
+								_app.SetState(RegistrationState.GetInstance());
+								break;
+							default:
+								break;
+						}
+					}
+					break;
+				}
+			}
+		}
+	
+		public override void HandleUIEvent(object sender, UIEventArgs e)
+		{
+			switch(e.Type)
+			{
+				default:
+					// do nothing
+					break;
+			}
+		}
+	
+		public override void HandleInternalEvent(object sender, InternalEventArgs e)
+		{
+			
+		}
+		
+		public override void HandleErrorEvent(object sender, ErrorEventArgs e)
+		{
+			
+		}
+		
+		public override string ToString()
+		{
+			return "ReadyState";
+		}
+	
+		protected static ReadyState _this = null;
+	}
+}
