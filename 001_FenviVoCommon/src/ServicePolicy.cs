@@ -48,7 +48,7 @@ namespace FenviVo.Common
 						// A yield element without a service_type attribute is keyed as sNone. A
 						// repeated key makes Add throw, and the whole policy then falls back to
 						// the defaults.
-						serviceType = Util.GetXmlNodeAttributeValue(node, "service_type", (int)UserInfo.eServiceType.sNone);
+						serviceType = Util.GetXmlNodeAttributeValue(node, "service_type", (int)UserInfo.eServiceType.sBasic);
 						yield = new Yield(node.OuterXml);
 						_serviceTypes.Add(serviceType, yield);
 					}

@@ -236,6 +236,43 @@ namespace FenviVo.Common
                 return false;
 			}			
 		}
+
+		/// <summary>
+		/// Reads what ToXmlNode writes: the user_inf element, as text. On a failure the fields
+		/// read so far are kept and the rest keep their defaults.
+		/// </summary>
+		private void FromXmlNode(string xml)
+		{
+			try
+			{
+				XmlDocument doc = new XmlDocument();
+				doc.XmlResolver = null;
+				doc.LoadXml(xml);
+				XmlNode node = doc.DocumentElement;
+
+				_login = Generic.Util.GetXmlNodeData(node, Xml.NODE_LOGIN);
+				_password = Generic.Util.GetXmlNodeData(node, Xml.NODE_PASSWORD);
+				_level = (eLevel)byte.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_LEVEL));
+				_accessType = (eAccessType)byte.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_ACCESS_TYPE));
+				_serviceType = (eServiceType)byte.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_SERVICE_TYPE));
+				_sessionCount = ulong.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_SESSIONS_COUNT));
+				_guid = new Guid(Generic.Util.GetXmlNodeData(node, Xml.NODE_GUID));
+				_registrationDate = new DateTime(long.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_REGISTRATION_DATE)));
+				_activationDate = new DateTime(long.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_ACTIVATION_DATE)));
+				_servicePeriod = new TimeSpan(long.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_SERVICE_PERIOD)));
+				_accountStatus = (eUserAccountStatus)byte.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_USER_ACCOUNT_STATUS));
+				_firstName = Generic.Util.GetXmlNodeData(node, Xml.NODE_FIRST_NAME);
+				_lastName = Generic.Util.GetXmlNodeData(node, Xml.NODE_LAST_NAME);
+				_gender = (eGender)byte.Parse(Generic.Util.GetXmlNodeData(node, Xml.NODE_GENDER));
+				_email = Generic.Util.GetXmlNodeData(node, Xml.NODE_EMAIL);
+				_country = Generic.Util.GetXmlNodeData(node, Xml.NODE_COUNTRY);
+			}
+			catch(Exception ex)
+			{
+				Generic.Logger.WriteLog(ex.Message);
+				Generic.Logger.WriteLog(ex.StackTrace);
+			}
+		}
 		
 		public string Login
 		{

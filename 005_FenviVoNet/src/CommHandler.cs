@@ -155,7 +155,7 @@ namespace FenviVo.Net {
 		
 		//
 		private void OnTransmitterQueueCountChanged(object sender, EventArgs e) {
-			NotifyInternalEventListeners(new InternalEventArgs(InternalEventArgs.eType.lOutQueueLoadChanged, _transmitterThreadQueue.Count));
+			NotifyInternalEventListeners(new InternalEventArgs(InternalEventArgs.eType.tOutQueueSizeChanged, _transmitterThreadQueue.Count));
 		}
 		//
 		#region Properties

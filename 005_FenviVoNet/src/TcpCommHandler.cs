@@ -7,6 +7,7 @@ using System.Timers;
 using FenviVo.Threading;
 using FenviVo.Generic;
 using FenviVo.Events;
+using ErrorEventArgs = FenviVo.Events.ErrorEventArgs;
 
 namespace FenviVo.Net {
 	
@@ -82,7 +83,7 @@ namespace FenviVo.Net {
 							if(_reportErrors) {
 								Logger.WriteLog(ToString() + e.Message, Logger.LL_ERROR);
 								Logger.WriteLog(ToString() + e.StackTrace, Logger.LL_ERROR);
-								DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.lZONE, e.Message));
+								DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
 							}
 						}
 						break;
@@ -124,7 +125,7 @@ namespace FenviVo.Net {
 					if(_reportErrors) {
 						Logger.WriteLog(ToString() + e.Message, Logger.LL_ERROR);
 						Logger.WriteLog(ToString() + e.StackTrace, Logger.LL_ERROR);
-						DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.lZONE, e.Message));
+						DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
 					}
 				}
 			}
@@ -166,7 +167,7 @@ namespace FenviVo.Net {
 				Logger.WriteLog(ToString() + e.Message, Logger.LL_ERROR);
 				Logger.WriteLog(ToString() + e.StackTrace, Logger.LL_ERROR);
 				//
-				NotifyErrorEventListeners(new ErrorEventArgs(ErrorEventArgs.eType.lZONE, e.Message));
+				NotifyErrorEventListeners(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
 				//
 				if(_socket != null) {
 					try {

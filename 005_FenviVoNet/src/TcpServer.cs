@@ -115,7 +115,7 @@ namespace FenviVo.Net {
 				} catch(Exception e) {
 					Logger.WriteLog(e.Message, Logger.LL_ERROR);
 					Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
-					DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.lZONE, e.Message));
+					DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
 				}
 			}
 			return _isActive;
@@ -180,7 +180,7 @@ namespace FenviVo.Net {
 					commHandler = null;
 					//
 					if(_eventInternalEvent != null)
-						_eventInternalEvent(this, new InternalEventArgs(InternalEventArgs.eType.lDESTROY, ep_));
+						_eventInternalEvent(this, new InternalEventArgs(InternalEventArgs.eType.tClientHandlerRemoved, ep_));
 					//
 					if(_maxConnections > _commHandlerList.Count)
 						_evConnectionAcceptAllowed.Set();
@@ -227,7 +227,7 @@ namespace FenviVo.Net {
 					if(_reportErrors) {
 						Logger.WriteLog(e.Message, Logger.LL_ERROR);
 						Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
-						DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.lZONE, e.Message));
+						DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
 					}
 					_isActive = false;
 				}

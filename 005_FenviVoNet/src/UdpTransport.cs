@@ -65,7 +65,7 @@ namespace FenviVo.Net
             {
                 switch (msg.ID)
                 {
-                    case (uint)CommThreadMessageID.SendTo:
+                    case CommThreadMessage.TM_SEND:
                             try
                             {
                                 // Only SendTo messages reach here, and they are built as
@@ -89,7 +89,7 @@ namespace FenviVo.Net
                                     Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
                                     Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
                                     //-- notify handlers
-                                    NotifyErrorEventListeners(new ErrorEventArgs(ErrorEventArgs.eType.RECEIVE, e.Message));
+                                    NotifyErrorEventListeners(new ErrorEventArgs(ErrorEventArgs.eType.tUdpSocketError, e.Message));
                                 }
                             }
                             break;
@@ -221,7 +221,7 @@ namespace FenviVo.Net
             if (_remoteEP != null)
             {
                 // Only queues the datagram; true means it was queued, not that it was sent.
-                _transmitterThreadQueue.Enqueue(new CommThreadMessage((uint)CommThreadMessageID.SendTo,
+                _transmitterThreadQueue.Enqueue(new CommThreadMessage(CommThreadMessage.TM_SEND,
                     msg, _remoteEP));
                 status = true;
             }
@@ -239,7 +239,7 @@ namespace FenviVo.Net
             {
                 // The endpoint applies to this message only and does not change the default one
                 // used by Send.
-                _transmitterThreadQueue.Enqueue(new CommThreadMessage((uint)CommThreadMessageID.SendTo,
+                _transmitterThreadQueue.Enqueue(new CommThreadMessage(CommThreadMessage.TM_SEND,
                     msg, remoteEP));
                 status = true;
             }
