@@ -48,11 +48,20 @@ namespace FenviVo.Tests
 				if(e.Type == InternalEventArgs.eType.tClientHandlerRemoved) removed.Set();
 			};
 			Assert.True(server.Init());
-			TcpCommHandler client = new TcpCommHandler(new IPEndPoint(server.LocalEndPoint.Address, 15603));
-			client.NetEventHandler += delegate(object s, NetEventArgs e) { atClient = e; clientGot.Set(); };
+			// The server starts listening on its own thread: connect once it does.
+			TcpCommHandler client = null;
+			for(int i = 0; i < 50 && client == null; i++)
+			{
+				TcpCommHandler c = new TcpCommHandler(new IPEndPoint(server.LocalEndPoint.Address, 15603));
+				c.NetEventHandler += delegate(object s, NetEventArgs e) { atClient = e; clientGot.Set(); };
+				if(c.Init())
+					client = c;
+				else
+					Thread.Sleep(100);
+			}
 			try
 			{
-				Assert.True(client.Init());
+				Assert.NotNull(client);
 				byte[] big = new byte[70000];
 				new Random(1).NextBytes(big);
 				Assert.True(client.Send(big));
@@ -72,7 +81,8 @@ namespace FenviVo.Tests
 			}
 			finally
 			{
-				client.UnInit();
+				if(client != null)
+					client.UnInit();
 				server.UnInit();
 			}
 		}

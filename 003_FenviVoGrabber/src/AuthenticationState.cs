@@ -26,9 +26,9 @@ namespace FenviVo.Grabber
 		public override void Init(GrabControl app) {
             Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
 			_app = app;
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiControlStateChanged, (byte)_state));
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiStatusStrip, "Authenticating..."));
-			_app.NetHandler.SendMessageToPresenceServer( new AuthenticationReq(eOriginatorType.Grabber, _app.Settings.User) );
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Authenticating..."));
+			_app.NetHandler.SendMessageToPresenceServer( new AuthenticationReq(eOriginatorType.oGrabber, _app.Settings.User) );
 			StartControlTimer();
 		}
 		public override void UnInit() {
@@ -46,7 +46,7 @@ namespace FenviVo.Grabber
 			}
 		}
 		protected void OnControlTimer(object state) {
-			_app.NetHandler.SendMessageToPresenceServer( new AuthenticationReq(eOriginatorType.Grabber, _app.Settings.User) );
+			_app.NetHandler.SendMessageToPresenceServer( new AuthenticationReq(eOriginatorType.oGrabber, _app.Settings.User) );
 		}
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
 			// default handling
@@ -57,7 +57,7 @@ namespace FenviVo.Grabber
 					PingReply pingr = new PingReply(e.Data);
 					if ( pingr.IsValid ) {
 						switch ( pingr.OriginatorType ) {
-							case eOriginatorType.Server :
+							case eOriginatorType.oPresenceServer :
 								_app.HandlePingReply(pingr);
 								break;
 						}
@@ -67,16 +67,16 @@ namespace FenviVo.Grabber
 					AuthenticationResp resp = new AuthenticationResp(e.Data);
 					if ( resp.IsValid ) {
 						switch ( resp.OriginatorType ) {
-							case eOriginatorType.Server :
+							case eOriginatorType.oPresenceServer :
 								switch ( resp.Result ) {
-									case eAuthenticationResult.Succeeded :
+									case eAuthenticationResult.rOk :
 										_app.Settings.IsAuthenticated = true;
 										_app.SetState( ReadyState.GetInstance() );
 										break;
 									default :
-										_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiStatusStrip, resp.ErrorDescription));
-										_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiShowNotificationBalloon, new Notification(resp.ErrorDescription, Notification.eType.Error)));
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiExitApp));
+										_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, resp.ErrorDescription));
+										_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification(resp.ErrorDescription, Notification.eType.tError)));
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tCollectCredentials));
 										StopControlTimer();
 										break;
 								}
@@ -88,8 +88,8 @@ namespace FenviVo.Grabber
 		}
 		public override void HandleUIEvent(object sender, UIEventArgs e) {
 			switch (e.Type) {
-				case UIEventArgs.eType.uiForceReauthentication :
-					_app.NetHandler.SendMessageToPresenceServer( new AuthenticationReq(eOriginatorType.Grabber, _app.Settings.User) );
+				case UIEventArgs.eType.tAuthenticate :
+					_app.NetHandler.SendMessageToPresenceServer( new AuthenticationReq(eOriginatorType.oGrabber, _app.Settings.User) );
 					StartControlTimer();
 					break;
 			}

@@ -31,11 +31,11 @@ namespace FenviVo.Grabber
 					PingReply pingr = new PingReply(e.Data);
 					if ( pingr.IsValid ) {
 						switch ( pingr.OriginatorType ) {
-							case eOriginatorType.Server :
+							case eOriginatorType.oPresenceServer :
 								_app.HandlePingReply(pingr);
-								if ( eVersionUpdateStatus.Mandatory == pingr.VersionUpdate ) {
-                                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiShowNotificationBalloon, new Notification("Newer version must be installed, visit homepage for details", 20000)));
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiStatusStrip, "Update required"));
+								if ( eVersionUpdateStatus.vNewerRequired == pingr.VersionUpdate ) {
+                                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification("Newer version must be installed, visit homepage for details", 20000)));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Update required"));
 									_app.SetState( DisabledState.GetInstance() );
 								}
 								break;
@@ -52,10 +52,10 @@ namespace FenviVo.Grabber
                                                              grabber.Profile.EncoderProfile.Key.ToString(), grabber.Profile.PublishingPoint,
                                                              grabber.Profile.On.ToString(), grabber.Profile.Off.ToString(), grabber.Profile.AlwaysOn,
                                                              grabber.State, grabber.Guid, grabber.Profile.SaveCapture,
-                                                             (eGrabberState.Error == grabber.State ?
+                                                             (eGrabberState.sError == grabber.State ?
                                                               grabber.LastErrorDescription : "")));
 							}
-							_app.NetHandler.SendMessageToPresenceServer( new GrabberStatusResp(eOriginatorType.Grabber, _app.Settings.User.Login, data, req.User) );
+							_app.NetHandler.SendMessageToPresenceServer( new GrabberStatusResp(eOriginatorType.oGrabber, _app.Settings.User.Login, data, req.User) );
 						}
 					}
 					break;
@@ -74,31 +74,31 @@ namespace FenviVo.Grabber
                         foreach ( Grabber grabber in _app.Grabbers ) {
                             if ( grabber.Guid.ToString().ToUpper().Equals(liveReq.Grabber.ToUpper()) ) {
                                 switch ( liveReq.Mode ) {
-                                    case eMode.Live :
-                                        if ( (eGrabberState.Ready == grabber.State) ||
-                                             (eGrabberState.Error == grabber.State) ) {
-                                            if ( (eOriginatorType.Administrator == liveReq.OriginatorType) ||
+                                    case eMode.mOn :
+                                        if ( (eGrabberState.sIdle == grabber.State) ||
+                                             (eGrabberState.sError == grabber.State) ) {
+                                            if ( (eOriginatorType.oSystemAdministrator == liveReq.OriginatorType) ||
                                                  _app.CanGrabberBeStarted(grabber) ) {
                                                 grabber.Profile.SaveCapture = liveReq.Capture;
                                                 grabber.Start();
-                                                _app.DistributeGrabberActivationReport(grabber, eMode.Live, eActivationType.Confirmation);
+                                                _app.DistributeGrabberActivationReport(grabber, eMode.mOn, eActivationType.aRemote);
                                             } else {
                                                 _app.NetHandler.SendMessageToPresenceServer( new TunnelTransporter(
-                                                    eOriginatorType.Grabber, liveReq.OriginatorIP,
-                                                    new GrabberActivationResp( eOriginatorType.Grabber, grabber.Guid.ToString().ToUpper(), eGrabberState.Error,
+                                                    eOriginatorType.oGrabber, liveReq.OriginatorIP,
+                                                    new GrabberActivationResp( eOriginatorType.oGrabber, grabber.Guid.ToString().ToUpper(), eGrabberState.sError,
                                                     "Cannot start due to the service policy (simultaneous cameras quantity or quality level)" ).Serialize()));
                                                 return;
                                             }
                                         }
                                         break;
-                                    case eMode.Ready :
+                                    case eMode.mOff :
                                         grabber.Stop();
-                                        _app.DistributeGrabberActivationReport(grabber, eMode.Ready, eActivationType.Confirmation);
+                                        _app.DistributeGrabberActivationReport(grabber, eMode.mOff, eActivationType.aRemote);
                                         break;
                                 }
                                 _app.NetHandler.SendMessageToPresenceServer( new TunnelTransporter(
-                                    eOriginatorType.Grabber, liveReq.OriginatorIP,
-                                    new GrabberActivationResp( eOriginatorType.Grabber, grabber.Guid.ToString().ToUpper(), grabber.State,
+                                    eOriginatorType.oGrabber, liveReq.OriginatorIP,
+                                    new GrabberActivationResp( eOriginatorType.oGrabber, grabber.Guid.ToString().ToUpper(), grabber.State,
                                     grabber.LastErrorDescription ).Serialize()));
                                 break;
                             }

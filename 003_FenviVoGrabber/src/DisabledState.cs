@@ -22,7 +22,7 @@ namespace FenviVo.Grabber
 		public override void Init(GrabControl app) {
             Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
 			_app = app;
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiControlStateChanged, (byte)_state));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
 		}
 		public override void UnInit() {
             Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
@@ -33,17 +33,17 @@ namespace FenviVo.Grabber
 					PingReply pingr = new PingReply(e.Data);
 					if ( pingr.IsValid ) {
 						switch ( pingr.OriginatorType ) {
-							case eOriginatorType.Server :
+							case eOriginatorType.oPresenceServer :
 								_app.HandlePingReply(pingr);
 								switch ( pingr.UserAccountStatus ) {
-									case eUserAccountStatus.Registered :
+									case eUserAccountStatus.sNotRegistered :
 										_app.SetState( RegistrationState.GetInstance() );
 										break;
-									case eUserAccountStatus.Confirmed :
-									case eUserAccountStatus.VIP :
+									case eUserAccountStatus.sValid :
+									case eUserAccountStatus.sAboutToExpire :
 										_app.SetState( AuthenticationState.GetInstance() );
 										break;
-									case eUserAccountStatus.OnHold :
+									case eUserAccountStatus.sExpired :
 										_app.SetState( RechargeState.GetInstance() );
 										break;
 								}

@@ -24,8 +24,8 @@ namespace FenviVo.Grabber
             Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
 			_app = app;
 			_app.StopScheduledTasks();
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiStatusStrip, "Connecting..."));
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiControlStateChanged, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Connecting..."));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
 		}
 		public override void UnInit() {
             Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
@@ -36,23 +36,23 @@ namespace FenviVo.Grabber
 					PingReply pingr = new PingReply(e.Data);
 					if ( pingr.IsValid ) {
 						switch ( pingr.OriginatorType ) {
-							case eOriginatorType.Server :
+							case eOriginatorType.oPresenceServer :
 								_app.HandlePingReply(pingr);
-								if ( eVersionUpdateStatus.Recommended == pingr.VersionUpdate ) {
-                                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.uiShowNotificationBalloon, new Notification("Newer version available, visit homepage for details", 20000)));
+								if ( eVersionUpdateStatus.vNewerAvailable == pingr.VersionUpdate ) {
+                                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification("Newer version available, visit homepage for details", 20000)));
 								}
 								switch ( pingr.UserAccountStatus ) {
-									case eUserAccountStatus.Registered :
+									case eUserAccountStatus.sNotRegistered :
 										_app.SetState( RegistrationState.GetInstance() );
 										break;
-									case eUserAccountStatus.Confirmed :
-									case eUserAccountStatus.VIP :
+									case eUserAccountStatus.sValid :
+									case eUserAccountStatus.sAboutToExpire :
 										_app.SetState( AuthenticationState.GetInstance() );
 										break;
-									case eUserAccountStatus.Blocked :
+									case eUserAccountStatus.sDisabled :
 										_app.SetState( DisabledState.GetInstance() );
 										break;
-									case eUserAccountStatus.OnHold :
+									case eUserAccountStatus.sExpired :
 										_app.SetState( RechargeState.GetInstance() );
 										break;
 								}

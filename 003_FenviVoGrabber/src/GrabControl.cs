@@ -109,6 +109,49 @@ namespace FenviVo.Grabber
 		#endregion
 		#endregion
 		
+		private GrabControl()
+		{
+			_internalEventLock = new object();
+			_netEventLock = new object();
+			_uiEventLock = new object();
+			_uiCallbackEventLock = new object();
+			_errorEventLock = new object();
+			_pingerLock = new object();
+
+			_settings = new Settings(null);
+			_settings.Load();
+			_db = new GrabberProfileDatabase(PROFILE_DB_FILE);
+			LoadConfiguration();
+			_encoderProfiles = Grabber.EnumerateProfiles();
+
+			// one grabber per device, with its saved profile or a new one
+			_grabbers = new ArrayList();
+			foreach(string device in Grabber.EnumerateDevices())
+			{
+				GrabberProfile profile = null;
+				foreach(GrabberProfile p in _grabberProfiles)
+				{
+					if(device.Equals(p.Grabber))
+					{
+						profile = p;
+						break;
+					}
+				}
+				if(profile == null)
+				{
+					profile = new GrabberProfile(device, _encoderProfiles.Count > 0
+						? new KeyValue(_encoderProfiles.GetKey(0).ToString(), (string)_encoderProfiles.GetByIndex(0))
+						: new KeyValue("-1", ""), false, "", device);
+					_grabberProfiles.Add(profile);
+				}
+				Grabber g = new Grabber(profile);
+				g.Init();
+				g.StateEventHandler += new GrabberStateEventHandler(OnGrabberStateEvent);
+				_grabbers.Add(g);
+			}
+			_lastPingReply = DateTime.Now;
+		}
+		
 		public static GrabControl GetInstance()
 		{
 			if(_this == null)
@@ -267,16 +310,16 @@ namespace FenviVo.Grabber
 				}
 			}
 			
-			if(eGrabberState.Running == e.State)
+			if(eGrabberState.sRunning == e.State)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.GrabbingActivity, (byte)0));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tGrabberModeChanged, (byte)0));
 				return;
 			}
 			
 			bool isActive = false;
 			foreach(Grabber g in _grabbers)
 			{
-				if(eGrabberState.Running == g.State)
+				if(eGrabberState.sRunning == g.State)
 				{
 					isActive = true;
 					break;
@@ -284,7 +327,7 @@ namespace FenviVo.Grabber
 			}
 			if(!isActive)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.GrabbingActivity, (byte)1));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tGrabberModeChanged, (byte)1));
 			}
 		}
 		
@@ -302,25 +345,25 @@ namespace FenviVo.Grabber
 											 	g.State,
 											 	g.Guid,
 											 	g.Profile.SaveCapture,
-											 	g.State == eGrabberState.Error ? g.LastErrorDescription : ""));
-			_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.Grabber, _settings.User.Login, statuses, ""));
+											 	g.State == eGrabberState.sError ? g.LastErrorDescription : ""));
+			_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.oGrabber, _settings.User.Login, statuses, ""));
 		}
 		
 		public void DistributeGrabberActivationReport(Grabber g, eMode mode, eActivationType activeType)
 		{
-			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(eOriginatorType.Grabber, g.Profile.Alias, activeType, mode, int.Parse(g.Profile.EncoderProfile.Key.ToString())));
+			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(eOriginatorType.oGrabber, g.Profile.Alias, activeType, mode, int.Parse(g.Profile.EncoderProfile.Key.ToString())));
 		}
 		
 		public bool SendRegistrationRequest(UserInfo user)
 		{
-			bool bSent = _netHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.Grabber, user));
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, string.Format(bSent ? "Registering, please wait..." : "Registration request hasn not been sent")));
+			bool bSent = _netHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.oGrabber, user));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, string.Format(bSent ? "Registering, please wait..." : "Registration request hasn not been sent")));
 			return bSent;
 		}
 		
 		public bool SendAuthenticationRequest(UserInfo user)
 		{
-			bool bSent = _netHandler.SendMessageToPresenceServer(new AuthenticationReq(eOriginatorType.Grabber, user));
+			bool bSent = _netHandler.SendMessageToPresenceServer(new AuthenticationReq(eOriginatorType.oGrabber, user));
 			return bSent;
 		}
 		
@@ -341,7 +384,7 @@ namespace FenviVo.Grabber
 			_tmrScheduler.Elapsed += new ElapsedEventHandler(OnSchedulerEvent);
 			_tmrScheduler.AutoReset = true;
 			_tmrScheduler.Enabled = true;
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.SchedulerSwitch, (byte)0));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSchedulerStateChanged, (byte)0));
 		}
 		
 		public void StopScheduledTasks()
@@ -355,7 +398,7 @@ namespace FenviVo.Grabber
 			{
 				g.Stop();
 			}
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.SchedulerSwitch, (byte)1));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSchedulerStateChanged, (byte)1));
 		}
 		
 		protected void OnSchedulerEvent(object source, ElapsedEventArgs e)
@@ -379,7 +422,7 @@ namespace FenviVo.Grabber
 					// try to start one grabber at a time
 					// 'cause starting all them at a time causes
 					// stick reports going to Presence Server
-					if(eGrabberState.Stoped == g.State)
+					if(eGrabberState.sIdle == g.State)
 					{
 						DateTime now = DateTime.Now;
 						if(now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
@@ -392,7 +435,7 @@ namespace FenviVo.Grabber
 				}
 				else
 				{
-					if(eGrabberState.Running == g.State)
+					if(eGrabberState.sRunning == g.State)
 					{
 						DateTime now = DateTime.Now;
 						if(now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
@@ -463,7 +506,7 @@ namespace FenviVo.Grabber
 					NotifyConnectivityListeners(new ConnectivityEventArgs(roundTripLatency));
 				}
 			}//lock
-			_netHandler.SendMessageToPresenceServer(new Ping(eOriginatorType.Grabber, _settings.User.Login, Version));
+			_netHandler.SendMessageToPresenceServer(new Ping(eOriginatorType.oGrabber, _settings.User.Login, Version));
 		}
 		#endregion
 		#region properties
@@ -496,7 +539,7 @@ namespace FenviVo.Grabber
 					int nRuningGrabbers = 0;
 					foreach(Grabber g in _grabbers)
 					{
-						if(eGrabberState.Stoped != g.State && eGrabberState.Error != g.State)
+						if(eGrabberState.sIdle != g.State && eGrabberState.sError != g.State)
 						{
 							nRuningGrabbers++;
 						}

@@ -60,6 +60,21 @@ namespace FenviVo.Grabber
 		
 		private Thread						m_thrdDispatcher;
 		private ThreadQueue					m_ThreadQueue;
+
+		/// <summary>
+		/// Makes the grabber's own encoder and listens to it; the grabber starts idle.
+		/// </summary>
+		public Grabber(GrabberProfile profile)
+		{
+			_profile = profile;
+			_guid = Guid.NewGuid();
+			_state = eGrabberState.sIdle;
+			_lastErrorDescription = "";
+			_encoder = new WMEncoderClass();
+			_encoder.OnStateChange += new WMEncoderStateChangeHandler(OnStateChange);
+			_encoder.OnError += new WMEncoderErrorHandler(OnError);
+			_encoder.OnClientConnect += new WMEncoderClientConnectHandler(OnClientConnect);
+		}
 		
 		/// <summary>
 		/// Synchronized accessors lock on this instance, so adding and removing handlers from
@@ -149,7 +164,7 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// Does nothing and returns false unless the state is Stopped or no profile is set; state
+		/// Does nothing and returns false unless the state is sIdle or no profile is set; state
 		/// updates arrive later through OnStateChange.
 		/// </summary>
 		private bool DoStart()
@@ -159,7 +174,7 @@ namespace FenviVo.Grabber
 			_lastErrorDescription = "";
 
 			// can only be in stopped state
-			if( eGrabberState.Stopped == _state )
+			if( eGrabberState.sIdle == _state )
 			{
 				try
 				{
@@ -240,7 +255,7 @@ namespace FenviVo.Grabber
 						1);
 			
 					NotifyStateEventListeners(
-						new GrabberStateEventArgs(eGrabberState.Error, 
+						new GrabberStateEventArgs(eGrabberState.sError, 
 						se.Message));
 				}
 			}
@@ -258,7 +273,7 @@ namespace FenviVo.Grabber
 			{
 				_profile.Guid = Guid.Empty;
 			}
-			if( eGrabberState.Stopped != _state)
+			if( eGrabberState.sIdle != _state)
 			{
 				try
 				{
@@ -290,33 +305,33 @@ namespace FenviVo.Grabber
 			{
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_END_PREPROCESS:
 				{
-					_state = eGrabberState.EndPreprocess;
+					_state = eGrabberState.sPreprocess;
 					break;
 				}
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_PAUSED:
 				{
-					_state = eGrabberState.Paused;
+					_state = eGrabberState.sPaused;
 					break;
 				}
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_PAUSING:
 				{
-					_state = eGrabberState.Pausing;
+					_state = eGrabberState.sPausing;
 					break;
 				}
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_RUNNING:
 				{
-					_state = eGrabberState.Running;
+					_state = eGrabberState.sRunning;
 					sGuid = _profile.Guid.ToString().ToUpper();
 					break;
 				}
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_STARTING:
 				{
-					_state = eGrabberState.Starting;
+					_state = eGrabberState.sStarting;
 					break;
 				}
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_STOPPED:
 				{
-					_state = eGrabberState.Stopped;
+					_state = eGrabberState.sIdle;
 					try
 					{
 						// Resetting on Stopped clears the source groups so the next DoStart can
@@ -327,7 +342,7 @@ namespace FenviVo.Grabber
 				}
 				case WMENC_ENCODER_STATE.WMENC_ENCODER_STOPPING:
 				{
-					_state = eGrabberState.Stopping;
+					_state = eGrabberState.sStopping;
 					break;
 				}
 			}
@@ -401,14 +416,14 @@ namespace FenviVo.Grabber
 			if (notifyUI)
 			{
 				NotifyStateEventListeners(
-					new GrabberStateEventArgs(eGrabberState.Error, 
+					new GrabberStateEventArgs(eGrabberState.sError, 
 					sMessage));
 			}
 		}
 
 		/// <summary>
 		/// Every notification overwrites _state, including Error, so DoStart will refuse until a
-		/// Stopped state arrives.
+		/// sIdle state arrives.
 		/// </summary>
 		private void NotifyStateEventListeners(GrabberStateEventArgs e)
 		{

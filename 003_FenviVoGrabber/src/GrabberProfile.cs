@@ -19,6 +19,15 @@ namespace FenviVo.Grabber
 		private MediaServer				_mediaServer;
 		private Guid					_guid;
 		private bool					_alwaysOn;
+
+		public GrabberProfile(string alias, KeyValue encoderProfile, bool saveCapture, string captureDir, string grabber)
+		{
+			_alias = alias;
+			_encoderProfile = encoderProfile;
+			_saveCapture = saveCapture;
+			_captureDir = captureDir;
+			_grabber = grabber;
+		}
 		
 		public string Alias
 		{

@@ -8,7 +8,7 @@ namespace FenviVo.Grabber
 	/// </summary>
 	public class GrabberStateEventArgs : EventArgs
 	{
-		private eGrabberState _state = eGrabberState.Ready;
+		private eGrabberState _state = eGrabberState.sIdle;
 		private string _description = "";
 		public eGrabberState State { get{ return _state; } }
 		public string Description { get{ return _description; } }

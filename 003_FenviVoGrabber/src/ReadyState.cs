@@ -26,9 +26,9 @@ namespace FenviVo.Grabber
 			Logger.WriteLog("Entering " + this, (UInt64)Logger.eLogCommon.Journal);
 			_lastExpirationNotification = DateTime.Now.Subtract(TimeSpan.FromDays(10));
 			_app = app;
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StateLine, (byte)_state));
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Ready"));
-			_app.NetHandler.SendMessageToPresenceServer(new ExternalIpReq(eOriginatorType.Grabber));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Ready"));
+			_app.NetHandler.SendMessageToPresenceServer(new ExternalIpReq(eOriginatorType.oGrabber));
 		}
 		
 		public override void UnInit()
@@ -42,11 +42,11 @@ namespace FenviVo.Grabber
 			UInt16 msgId = NetMessage.ExtractID(e.Data);
 			switch(msgId)
 			{
-				case (UInt16)ePresenceServerMessages.PingReplyMsg:
+				case PingReply.ID:
 				{
 					PingReply msg = new PingReply(e.Data);
 					
-					if(msg.IsValid && eOriginatorType.PresenceServer == msg.OriginatorType)
+					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
 						_app.HandlePingReply(msg);
 						if(!msg.Authenticated)
@@ -55,24 +55,24 @@ namespace FenviVo.Grabber
 						}
 						switch((eUserAccountStatus)msg.UserAccountStatus)
 						{
-							case eUserAccountStatus.Active:
-								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, String.Format("{0}",UserInfo.ServiceTypes[(int)msg.ServiceType])));
+							case eUserAccountStatus.sValid:
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, String.Format("{0}",UserInfo.ServiceTypes[(int)msg.ServiceType])));
 								break;
-							case eUserAccountStatus.AboutToExpire:
-								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Service is about to expire"));
+							case eUserAccountStatus.sAboutToExpire:
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Service is about to expire"));
 								if(DateTime.Now.Subtract(_lastExpirationNotification).CompareTo(TimeSpan.FromHours(12)) >= 0)
 								{
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ShowNotification, new Notification("Service is about to expire", -1, Notification.eType.NotifyingMessage)));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification("Service is about to expire", -1, Notification.eType.tInfo)));
 									_lastExpirationNotification = DateTime.Now;
 								}
 								break;
-							case eUserAccountStatus.Expired:
+							case eUserAccountStatus.sExpired:
 								_app.SetState(RechargeState.GetInstance());
 								break;
-							case eUserAccountStatus.Missing:
+							case eUserAccountStatus.sDisabled:
 								_app.SetState(DisabledState.GetInstance());
 								break;
-							case eUserAccountStatus.Unknown:
+							case eUserAccountStatus.sNotRegistered:
 								_app.SetState(RegistrationState.GetInstance());
 								break;
 							default:

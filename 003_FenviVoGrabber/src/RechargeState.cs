@@ -24,9 +24,9 @@ namespace FenviVo.Grabber
 			Logger.WriteLog("Entering " + this, (UInt64)Logger.eLogCommon.Journal);
 			_app = app;
 			_app.StopScheduledTasks();
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StateLine, (byte)_state));
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Service is expired"));
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ShowNotification, new Notification("Service is expired", -1, Notification.eType.WarningMessage)));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Service is expired"));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification("Service is expired", -1, Notification.eType.tWarning)));
 		}
 		
 		public override void UnInit()
@@ -40,25 +40,25 @@ namespace FenviVo.Grabber
 			UInt16 msgId = NetMessage.ExtractID(e.Data);
 			switch(msgId)
 			{
-				case (UInt16)ePresenceServerMessages.PingReplyMsg:
+				case PingReply.ID:
 				{
 					PingReply msg = new PingReply(e.Data);
 					
-					if(msg.IsValid && eOriginatorType.PresenceServer == msg.OriginatorType)
+					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
 						_app.HandlePingReply(msg);
 						switch((eUserAccountStatus)msg.UserAccountStatus)
 						{
-							case eUserAccountStatus.Active:
-							case eUserAccountStatus.AboutToExpire:
+							case eUserAccountStatus.sValid:
+							case eUserAccountStatus.sAboutToExpire:
 								_app.SetState(AuthenticationState.GetInstance());
 								break;
-							case eUserAccountStatus.Expired:
+							case eUserAccountStatus.sExpired:
 								break;
-							case eUserAccountStatus.Missing:
+							case eUserAccountStatus.sDisabled:
 								_app.SetState(DisabledState.GetInstance());
 								break;
-							case eUserAccountStatus.Unknown:
+							case eUserAccountStatus.sNotRegistered:
 								_app.SetState(RegistrationState.GetInstance());
 								break;
 							default:

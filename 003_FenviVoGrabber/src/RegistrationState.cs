@@ -28,8 +28,8 @@ namespace FenviVo.Grabber
 			_app = app;
 			_app.Settings.User.Login = "";
 			_app.Settings.User.Password = "";
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StateLine, (byte)_state));
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Welcome to \"www.streamhost.example\", please register"));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Welcome to \"www.streamhost.example\", please register"));
 		}
 		
 		public override void UnInit()
@@ -55,7 +55,7 @@ namespace FenviVo.Grabber
 		
 		protected void OnControlTimer(object state)
 		{
-			_app.NetHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.Grabber, _app.Settings.User));
+			_app.NetHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.oGrabber, _app.Settings.User));
 		}	
 
 		public override void HandleNetEvent(object sender, NetEventArgs e)
@@ -64,19 +64,19 @@ namespace FenviVo.Grabber
 			UInt16 msgId = NetMessage.ExtractID(e.Data);
 			switch(msgId)
 			{
-				case (UInt16)ePresenceServerMessages.PingReplyMsg:
+				case PingReply.ID:
 				{
 					PingReply msg = new PingReply(e.Data);
 					
-					if(msg.IsValid && eOriginatorType.PresenceServer == msg.OriginatorType)
+					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
 						_app.HandlePingReply(msg);
 						switch((eUserAccountStatus)msg.UserAccountStatus)
 						{
-							case eUserAccountStatus.Expired:
+							case eUserAccountStatus.sExpired:
 								_app.SetState(RechargeState.GetInstance());
 								break;
-							case eUserAccountStatus.Missing:
+							case eUserAccountStatus.sDisabled:
 								_app.SetState(DisabledState.GetInstance());
 								break;
 							default:
@@ -86,23 +86,23 @@ namespace FenviVo.Grabber
 					break;
 				}
 				//watch out for Registration response
-				case (UInt16)ePresenceServerMessages.RegistrationResp:
+				case RegistrationResp.ID:
 				{
 					RegistrationResp msg = new RegistrationResp(e.Data);
-					if(msg.IsValid && eOriginatorType.PresenceServer == msg.OriginatorType)
+					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
 						switch((eUserAccountStatus)msg.UserAccountStatus)
 						{
-							case eUserAccountStatus.Active:
-							case eUserAccountStatus.AboutToExpire:
+							case eUserAccountStatus.sValid:
+							case eUserAccountStatus.sAboutToExpire:
 								_app.Settings.Save();
 								_app.SetState(AuthenticationState.GetInstance());
 								break;
 							default:
 								StopControlTimer();
-								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, msg.ErrorDescription));
-								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ShowNotification, new Notification(msg.ErrorDescription, 10000, Notification.eType.ErrorMessage)));
-								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ShowCurtain));
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, msg.ErrorDescription));
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification(msg.ErrorDescription, 10000, Notification.eType.tError)));
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tCollectUserInfo));
 								StopControlTimer();
 								break;
 						}
@@ -116,10 +116,10 @@ namespace FenviVo.Grabber
 		{
 			switch(e.Type)
 			{
-				case UIEventArgs.eType.Register:
+				case UIEventArgs.eType.tRegister:
 				{
-					_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.StatusLine, "Registering, please wait..."));
-					_app.NetHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.Grabber, _app.Settings.User));
+					_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Registering, please wait..."));
+					_app.NetHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.oGrabber, _app.Settings.User));
 					StartControlTimer();
 					break;
 				}

@@ -104,8 +104,8 @@ namespace FenviVo.Grabber
 
 				// Reading Guid here may create the registry key as a side effect.
 				_user = new UserInfo(Util.GetXmlNodeData(doc, @"/grab/user_inf/login"), Util.GetXmlNodeData(doc, @"/grab/user_inf/psw"), Guid);
-                // Level is always set to support, whatever the file holds.
-                _user.Level = UserInfo.eLevel.support;
+                // Level is always set to lClientAdmin, whatever the file holds.
+                _user.Level = UserInfo.eLevel.lClientAdmin;
 
 				result = true;
 			}

@@ -7,7 +7,7 @@ namespace FenviVo.Grabber
 	{
 		#region Fields
 
-		FenviVo.Common.eUserAccountStatus _status = FenviVo.Common.eUserAccountStatus.NoError;
+		FenviVo.Common.eUserAccountStatus _status = FenviVo.Common.eUserAccountStatus.sValid;
 		string _description = "";
 
 		#endregion

@@ -344,10 +344,10 @@ namespace FenviVo.Grabber
 				_grabber.Start();
 				// The activation report is distributed only after Start has returned, and it marks
 				// the start as manual.
-				_grabControl.DistributeGrabberActivationReport(_grabber, eMode.START, eActivationType.MANUAL);
+				_grabControl.DistributeGrabberActivationReport(_grabber, eMode.mOn, eActivationType.aLocal);
 			}
 			else
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION, new Notification("Cannot start due to the service policy (simultaneous cameras quantity or quality level)", Notification.eType.WARNING)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification("Cannot start due to the service policy (simultaneous cameras quantity or quality level)", Notification.eType.tWarning)));
 		}
 	
 		private void Stop()
@@ -355,7 +355,7 @@ namespace FenviVo.Grabber
 			if (null != _grabber)
 			{
 				_grabber.Stop();
-				_grabControl.DistributeGrabberActivationReport(_grabber, eMode.STOP, eActivationType.MANUAL);
+				_grabControl.DistributeGrabberActivationReport(_grabber, eMode.mOff, eActivationType.aLocal);
 			}
 		}
 
@@ -363,26 +363,26 @@ namespace FenviVo.Grabber
 		{
 			switch (e.State)
 			{
-				// An ERROR state leaves every button as it was, but it is still written to the log
+				// An sError state leaves every button as it was, but it is still written to the log
 				// below.
-				case eGrabberState.ERROR:
+				case eGrabberState.sError:
 					break;
 
-				case eGrabberState.IDLE:
+				case eGrabberState.sIdle:
 					Controls2IdleState(true);
 					break;
 
-				case eGrabberState.PROLOGUE:
-				case eGrabberState.DIAL:
-				case eGrabberState.START_CAPTURE:
-				case eGrabberState.CAPTURING:
-				case eGrabberState.TRANSFERRING:
-				case eGrabberState.STOP_CAPTURE:
+				case eGrabberState.sPreprocess:
+				case eGrabberState.sStarting:
+				case eGrabberState.sRunning:
+				case eGrabberState.sPausing:
+				case eGrabberState.sPaused:
+				case eGrabberState.sStopping:
 					Controls2IdleState(false);
 					break;
 			}	
 
-			// Every state, including ERROR, is appended. The view then scrolls to the newest
+			// Every state, including sError, is appended. The view then scrolls to the newest
 			// entry.
 			_listViewStateLog.Items.Add(new GrabberStateItem(e.State, e.Description, _mainFrame.Settings));
 			_listViewStateLog.EnsureVisible(_listViewStateLog.Items.Count - 1);
@@ -395,7 +395,7 @@ namespace FenviVo.Grabber
 			_btnStop.Enabled	= !idle;
 			// Show depends only on the grabber's own current state, not on the idle flag. It is
 			// enabled only while transferring.
-			_btnShowBroadcasted.Enabled		= ((eGrabberState.TRANSFERRING == _grabber.State));
+			_btnShowBroadcasted.Enabled		= ((eGrabberState.sRunning == _grabber.State));
 
 		}
 
@@ -439,7 +439,7 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION, new Notification(ex.Message, Notification.eType.ERROR)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -453,7 +453,7 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION, new Notification(ex.Message, Notification.eType.ERROR)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tShowPopupNotifier, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 		#endregion BUTTONS

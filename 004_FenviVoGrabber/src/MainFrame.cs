@@ -152,8 +152,8 @@ namespace FenviVo.Grabber
 							    + "login=" + _grabControl.Settings.User.Login);
 			} catch (Exception ex) {
 				ProcessUICallbackEvent(new UICallbackEventArgs(
-				                           UICallbackEventArgs.eType.EVENT_DISPLAY_NOTIFICATION,
-				                           new Notification(ex.Message, Notification.eType.nError)));
+				                           UICallbackEventArgs.eType.tShowPopupNotifier,
+				                           new Notification(ex.Message, Notification.eType.tError)));
 			}
 
 		}
@@ -553,15 +553,15 @@ namespace FenviVo.Grabber
 					// display event
 					switch (ee.Type) {
 
-					case UICallbackEventArgs.eType.EVENT_DISPLAY_NOTIFICATION:
+					case UICallbackEventArgs.eType.tShowPopupNotifier:
 						_notifier.Popup((Notification)ee.Data);
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_HIDE_NOTIFICATION:
+					case UICallbackEventArgs.eType.tHidePopupNotifier:
 						_notifier.Hide();
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_CHECK_CREDENTIALS:
+					case UICallbackEventArgs.eType.tCollectCredentials:
 						CredentialsDlg dlg = new CredentialsDlg();
 						// user login
 						// get @part only if any
@@ -579,29 +579,29 @@ namespace FenviVo.Grabber
 							_grabControl.Settings.User.Password = dlg.Password;
 							// and update device profile
 							this.HandleUIEvent(this, new UIEventArgs(
-							                       UIEventArgs.eType.EVENT_DEVICE_PROFILE_UPDATE));
+							                       UIEventArgs.eType.tAuthenticate));
 						} else {
 							// quit
 							this.Dispose();
 						}
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_SET_TASKBAR_ICON_STATE:
+					case UICallbackEventArgs.eType.tGrabberModeChanged:
 						// Data is parsed through its string form as a byte, so only values whose
 						// text is a byte in range 0..255 are accepted; anything else throws and is
 						// caught below.
 						FenviVo.Common.eMode mode =
 						    (FenviVo.Common.eMode) byte.Parse(ee.Data.ToString());
 						// set icon
-						SetIcon(mode == FenviVo.Common.eMode.mIdle ?
+						SetIcon(mode == FenviVo.Common.eMode.mOff ?
 						        eStateIcon.sIdle : eStateIcon.sBroadcast);
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_SET_DEBUG_STRING:
+					case UICallbackEventArgs.eType.tSetStatusMessage:
 						_statusBarPanelInfo.Text = ee.Data.ToString();
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_SET_START_TIMER_STATE:
+					case UICallbackEventArgs.eType.tSchedulerStateChanged:
 						GrabControl.eSchedulerState state =
 						    (GrabControl.eSchedulerState) byte.Parse(ee.Data.ToString());
 						// set scheduler state icon
@@ -609,13 +609,13 @@ namespace FenviVo.Grabber
 							_statusBarPanelSchedulerState.Icon = _iconSchedulerState[(int)state];
 						}
 						_statusBarPanelSchedulerState.ToolTipText =
-						    state == GrabControl.eSchedulerState.dStartTimerOn ? "Scheduler On" : "Scheduler Off";
+						    state == GrabControl.eSchedulerState.sAuto ? "Scheduler On" : "Scheduler Off";
 						// scheduler toggle menu item
 						_menuItemScheduler.Checked =
-						    state == GrabControl.eSchedulerState.dStartTimerOn ? true : false;
+						    state == GrabControl.eSchedulerState.sAuto ? true : false;
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_REGISTER_DEVICE:
+					case UICallbackEventArgs.eType.tCollectUserInfo:
 						ClearCenter();
 						// show registration panel
 						this.Controls.Add(_registrationPanel);
@@ -624,7 +624,7 @@ namespace FenviVo.Grabber
 						ShowWindow(true);
 						break;
 
-					case UICallbackEventArgs.eType.EVENT_CONTROL_STATE_CHANGED:
+					case UICallbackEventArgs.eType.tControlStateChanged:
 						GrabControl.eState gcState = (GrabControl.eState) byte.Parse(ee.Data.ToString());
 						SetCaptionText(gcState);
 						switch (gcState) {
@@ -671,14 +671,14 @@ namespace FenviVo.Grabber
 							    _grabControl.IsSchedulerActive ? "Scheduler On" : "Scheduler Off";
 							break;
 
-						case GrabControl.eState.sNotConnected:
+						case GrabControl.eState.sDisconnected:
 							ClearCenter();
 							SetIcon(eStateIcon.sError);
 							_lblMessage.Text = "Connecting...";
 							this.Size = new System.Drawing.Size(WIDTH, UNSPECIFIED_STATE_HEIGHT);
 							break;
 
-						case GrabControl.eState.sServiceExpired:
+						case GrabControl.eState.sRecharge:
 							ClearCenter();
 							SetIcon(eStateIcon.sError);
 							this.Controls.Add(_lblLinkMessage);
@@ -688,7 +688,7 @@ namespace FenviVo.Grabber
 							ShowWindow(true);
 							break;
 
-						case GrabControl.eState.sServiceDisabled:
+						case GrabControl.eState.sDisabled:
 							ClearCenter();
 							SetIcon(eStateIcon.sError);
 							this.Controls.Add(_lblMessage);
@@ -697,7 +697,7 @@ namespace FenviVo.Grabber
 							ShowWindow(true);
 							break;
 
-						case GrabControl.eState.sNotRegistered:
+						case GrabControl.eState.sRegistration:
 							ClearCenter();
 							// The registration panel is created once and reused on later visits to
 							// this state.
@@ -755,16 +755,16 @@ namespace FenviVo.Grabber
 			case GrabControl.eState.sReady:
 				tip = _grabControl.Settings.User.Login;
 				break;
-			case GrabControl.eState.sNotConnected:
+			case GrabControl.eState.sDisconnected:
 				tip = "connecting...";
 				break;
-			case GrabControl.eState.sServiceExpired:
+			case GrabControl.eState.sRecharge:
 				tip = "service expired";
 				break;
-			case GrabControl.eState.sServiceDisabled:
+			case GrabControl.eState.sDisabled:
 				tip = "service disabled";
 				break;
-			case GrabControl.eState.sNotRegistered:
+			case GrabControl.eState.sRegistration:
 				tip = "registration";
 				break;
 			}
@@ -887,8 +887,8 @@ namespace FenviVo.Grabber
 				Process.Start(_grabControl.ClientSettings.HelpUrl);
 			} catch (Exception ex) {
 				ProcessUICallbackEvent(new UICallbackEventArgs(
-				                           UICallbackEventArgs.eType.EVENT_DISPLAY_NOTIFICATION,
-				                           new Notification(ex.Message, Notification.eType.nError)));
+				                           UICallbackEventArgs.eType.tShowPopupNotifier,
+				                           new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -902,8 +902,8 @@ namespace FenviVo.Grabber
 				Process.Start("http://www.stream-service.example");
 			} catch (Exception ex) {
 				ProcessUICallbackEvent(new UICallbackEventArgs(
-				                           UICallbackEventArgs.eType.EVENT_DISPLAY_NOTIFICATION,
-				                           new Notification(ex.Message, Notification.eType.nError)));
+				                           UICallbackEventArgs.eType.tShowPopupNotifier,
+				                           new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -935,8 +935,8 @@ namespace FenviVo.Grabber
 				              "?subject=FenviVo Grabber");
 			} catch (Exception ex) {
 				ProcessUICallbackEvent(new UICallbackEventArgs(
-				                           UICallbackEventArgs.eType.EVENT_DISPLAY_NOTIFICATION,
-				                           new Notification(ex.Message, Notification.eType.nError)));
+				                           UICallbackEventArgs.eType.tShowPopupNotifier,
+				                           new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -959,8 +959,8 @@ namespace FenviVo.Grabber
 				Process.Start("http://www.stream-service.example");
 			} catch (Exception ex) {
 				ProcessUICallbackEvent(new UICallbackEventArgs(
-				                           UICallbackEventArgs.eType.EVENT_DISPLAY_NOTIFICATION,
-				                           new Notification(ex.Message, Notification.eType.nError)));
+				                           UICallbackEventArgs.eType.tShowPopupNotifier,
+				                           new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 		#endregion

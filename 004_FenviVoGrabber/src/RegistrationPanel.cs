@@ -401,7 +401,7 @@ namespace FenviVo.Grabber
 				_mainFrame.Control.Settings.User.Email = _txtEmail.Text;
 				_mainFrame.Control.Settings.User.Gender = (UserInfo.eGender)_cmbGender.SelectedIndex;
 				_mainFrame.Control.Settings.User.Country = (string)_cmbCountry.SelectedItem;
-				_mainFrame.HandleUIEvent(this, new UIEventArgs(UIEventArgs.eType.REGISTER));
+				_mainFrame.HandleUIEvent(this, new UIEventArgs(UIEventArgs.eType.tRegister));
 				// The form is locked after the request is sent, so a second Enter or click cannot
 				// register twice. The access type combo is not listed because the designer already
 				// disables it.
