@@ -241,8 +241,8 @@ namespace FenviVo.Grabber
 
 			_statusBarPanelSchedulerState = new StatusBarPanel();
 			_statusBarPanelSchedulerState.AutoSize = StatusBarPanelAutoSize.Contents;
-			// This panel is not added to the status bar, so scheduler-state updates change an icon
-			// that is never displayed. It starts on index 1, the "off" icon.
+			_statusBar.Panels.Add(_statusBarPanelSchedulerState);
+			// It starts on index 1, the "off" icon.
 			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[1];
 
 			_statusBarPanelConnectivity = new StatusBarPanel();
