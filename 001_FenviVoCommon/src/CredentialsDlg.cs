@@ -105,7 +105,7 @@ namespace FenviVo.Common
 			this._lblLoginSuffix.Name = "_lblLoginSuffix";
 			this._lblLoginSuffix.Size = new System.Drawing.Size(90, 13);
 			this._lblLoginSuffix.TabIndex = 8;
-			this._lblLoginSuffix.Text = "@camservice.example";
+			this._lblLoginSuffix.Text = "@members.example";
 			this._lblLoginSuffix.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// CredentialsDlg

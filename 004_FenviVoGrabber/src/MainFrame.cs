@@ -566,9 +566,9 @@ namespace FenviVo.Grabber
 						// user login
 						// get @part only if any
 						dlg.Login = _grabControl.Settings.User.Login
-						            .EndsWith("@stream-service.example")
+						            .EndsWith("@members.example")
 						            ? _grabControl.Settings.User.Login.Substring(0,
-						                    _grabControl.Settings.User.Login.IndexOf("@stream-service.example"))
+						                    _grabControl.Settings.User.Login.IndexOf("@members.example"))
 						            : "";
 						// user password
 						dlg.Password = "";

@@ -123,11 +123,14 @@ namespace FenviVo.Stubs
 					Ping ping = new Ping(e.Data);
 					_grabber = from;
 					Account a = (Account)_accounts[ping.Login];
-					eUserAccountStatus status = (a == null) ? eUserAccountStatus.sNotRegistered
+					// a grabber older than the minimum version is disabled, whatever its account
+					bool tooOld = ping.Version.CompareTo(_settings.MinGrabberVersion) < 0;
+					eUserAccountStatus status = tooOld ? eUserAccountStatus.sDisabled
+						: (a == null) ? eUserAccountStatus.sNotRegistered
 						: _paid.Contains(ping.Login) ? eUserAccountStatus.sValid : eUserAccountStatus.sExpired;
 					Send(new PingReply(eOriginatorType.oPresenceServer, ping.Timestamp, status,
 						(a == null) ? UserInfo.eServiceType.sBasic : a.User.ServiceType,
-						ping.Version.CompareTo(_settings.MinGrabberVersion) < 0 ? eVersionUpdateStatus.vNewerRequired : eVersionUpdateStatus.vLatestInstalled,
+						tooOld ? eVersionUpdateStatus.vNewerRequired : eVersionUpdateStatus.vLatestInstalled,
 						a != null && a.Authenticated), from);
 					break;
 				}
