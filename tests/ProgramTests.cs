@@ -109,9 +109,9 @@ namespace FenviVo.Tests
 				_f.Settings.MinGrabberVersion = new Version(1, 0);
 
 				// no ping reply for server_absence_timeout: back to connecting, then the list is read anew
+				_p.Events.Clear();
 				gc.NetHandler.PresenceServerIP = new System.Net.IPEndPoint[] {new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 15999)};
-				Program.WaitFor(() => gc.State == GrabControl.eState.sDisconnected);
-				Assert.NotNull(_p.Event(UICallbackEventArgs.eType.tSetStatusMessage, "Connecting..."));
+				Program.WaitFor(() => _p.Event(UICallbackEventArgs.eType.tSetStatusMessage, "Connecting...") != null);
 				Program.WaitFor(() => gc.State == GrabControl.eState.sReady);
 			}
 			finally
