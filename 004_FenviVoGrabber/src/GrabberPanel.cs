@@ -361,6 +361,12 @@ namespace FenviVo.Grabber
 
 		public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e)
 		{
+			// The grabber reports from its own thread: the controls are changed on the window's.
+			if (_mainFrame.InvokeRequired)
+			{
+				_mainFrame.BeginInvoke(new GrabberStateEventHandler(OnGrabberStateEvent), new object[]{sender, e});
+				return;
+			}
 			switch (e.State)
 			{
 				// An sError state leaves every button as it was, but it is still written to the log
