@@ -44,6 +44,11 @@ namespace FenviVo.Tests
 		}
 	}
 
+	[CollectionDefinition("program")]
+	public class ProgramCollection : ICollectionFixture<ProgramFixture>
+	{
+	}
+
 	/// <summary>
 	/// Runs the program's control, or its window, in a folder of its own, and records what it
 	/// asks the window to show.

@@ -9,7 +9,8 @@ using Xunit;
 
 namespace FenviVo.Tests
 {
-	public class ProgramTests : IClassFixture<ProgramFixture>
+	[Collection("program")]
+	public class ProgramTests
 	{
 		private ProgramFixture _f;
 		private Program _p;
