@@ -225,8 +225,11 @@ namespace FenviVo.Stubs
 				settings.PresencePort, settings.MinGrabberVersion);
 			Console.WriteLine("commands: status | on GUID [capture] | off GUID | quit");
 			string line;
-			while((line = Console.ReadLine()) != null && line.Trim() != "quit")
+			while((line = Console.ReadLine()) != "quit")
 			{
+				// with no input left, it serves until it is ended
+				if(line == null)
+					Thread.Sleep(Timeout.Infinite);
 				if(line.Trim().Length > 0 && !server.Command(line))
 					Console.WriteLine("no grabber yet, or unknown command");
 			}
