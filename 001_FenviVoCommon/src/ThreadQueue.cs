@@ -9,12 +9,13 @@ namespace FenviVo.Threading
 	/// </summary>
 	public class ThreadQueue : NotifiableQueue
 	{
-		private Thread _thread = null;
 		private Semaphore _available = new Semaphore(0, int.MaxValue);
 
+		/// <summary>
+		/// The thread is the one that reads the queue; the queue needs nothing of it.
+		/// </summary>
 		public ThreadQueue(Thread thread)
 		{
-			_thread = thread;
 		}
 
 		public void Enqueue(ThreadMessage msg)

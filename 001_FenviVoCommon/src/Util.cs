@@ -14,8 +14,7 @@ namespace FenviVo.Generic
 		/// </summary>
 		public static string GetXmlNodeData(XmlNode node, string path)
 		{
-			XmlNode n = (node == null) ? null : node.SelectSingleNode(path);
-			return (n == null) ? "" : n.InnerText;
+			return GetXmlNodeData(node, path, "");
 		}
 
 		public static string GetXmlNodeData(XmlNode node, string path, string defaultValue)
