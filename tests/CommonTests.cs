@@ -36,20 +36,25 @@ namespace FenviVo.Tests
 		[Fact]
 		public void ServicePolicyFromFileSaveAndFallback()
 		{
+			// The list is keyed by service type: a file without type 0 still maps 1 and 2 to their own limits.
 			string file = WriteTemp("policy.xml", "<service_list>"
-				+ "<yield service_type=\"0\"><simult_broad>1</simult_broad><simult_watch>1</simult_watch><max_bitrate>40</max_bitrate></yield>"
-				+ "<yield service_type=\"1\"><simult_broad>3</simult_broad><simult_watch>4</simult_watch><max_bitrate>90</max_bitrate></yield>"
+				+ "<yield service_type=\"1\"><simult_broad>4</simult_broad><simult_watch>6</simult_watch><max_bitrate>256</max_bitrate></yield>"
+				+ "<yield service_type=\"2\"><simult_broad>8</simult_broad><simult_watch>9</simult_watch><max_bitrate>512</max_bitrate></yield>"
 				+ "</service_list>");
 			ServicePolicy policy = new ServicePolicy(file);
 			Yield y = policy.GetYield(UserInfo.eServiceType.sAdvanced);
-			Assert.Equal(3, y.SimultaneousBroadcast);
-			Assert.Equal(4, y.SimultaneousWatch);
-			Assert.Equal(90, y.MaximumBitrate);
-			Assert.Equal(40, policy.GetYield(UserInfo.eServiceType.sBasic).MaximumBitrate);
+			Assert.Equal(new[] {4, 6, 256}, new[] {y.SimultaneousBroadcast, y.SimultaneousWatch, y.MaximumBitrate});
+			y = policy.GetYield(UserInfo.eServiceType.sPremium);
+			Assert.Equal(new[] {8, 9, 512}, new[] {y.SimultaneousBroadcast, y.SimultaneousWatch, y.MaximumBitrate});
+			y = policy.GetYield(UserInfo.eServiceType.sBasic);
+			Assert.Equal(new[] {1, 1, 56}, new[] {y.SimultaneousBroadcast, y.SimultaneousWatch, y.MaximumBitrate});
 
 			string saved = file + ".saved";
 			Assert.True(policy.Save(saved));
-			Assert.Equal(90, new ServicePolicy(saved).GetYield(UserInfo.eServiceType.sAdvanced).MaximumBitrate);
+			ServicePolicy reloaded = new ServicePolicy(saved);
+			Assert.Equal(2, reloaded.ServiceTypes.Count);
+			Assert.Equal(256, reloaded.GetYield(UserInfo.eServiceType.sAdvanced).MaximumBitrate);
+			Assert.Equal(512, reloaded.GetYield(UserInfo.eServiceType.sPremium).MaximumBitrate);
 
 			// An unreadable list falls back to the three built-in tiers.
 			ServicePolicy fallback = new ServicePolicy(WriteTemp("bad.xml", "<service_list><yield"));

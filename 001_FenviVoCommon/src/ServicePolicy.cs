@@ -50,7 +50,7 @@ namespace FenviVo.Common
 						// the defaults.
 						serviceType = Util.GetXmlNodeAttributeValue(node, "service_type", (int)UserInfo.eServiceType.sBasic);
 						yield = new Yield(node.OuterXml);
-						_serviceTypes.Add(serviceType, yield);
+						_serviceTypes.Add((UserInfo.eServiceType)serviceType, yield);
 					}
 				}
 			} 
@@ -81,7 +81,7 @@ namespace FenviVo.Common
 				doc.LoadXml("<service_list></service_list>");
 				foreach(int serviceType in _serviceTypes.Keys)
 				{
-					((Yield)_serviceTypes.GetByIndex(serviceType)).ToXmlNode(doc, doc.DocumentElement, (UserInfo.eServiceType)serviceType);
+					((Yield)_serviceTypes[(UserInfo.eServiceType)serviceType]).ToXmlNode(doc, doc.DocumentElement, (UserInfo.eServiceType)serviceType);
 				}
 				using (System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(file, System.Text.UTF8Encoding.UTF8))
 				{
@@ -102,7 +102,7 @@ namespace FenviVo.Common
 			// Any lookup failure returns a default Yield instead of throwing.
 			try 
 			{
-				return (Yield)_serviceTypes.GetByIndex((int)serviceType);
+				return (Yield)_serviceTypes.GetByIndex(_serviceTypes.IndexOfKey(serviceType));
 			} 
 			catch (Exception) {}
 			return new Yield();
