@@ -130,6 +130,7 @@ namespace FenviVo.Tests
 			try
 			{
 				frame.Show();
+				NetHandler initialised = GrabControl.GetInstance().NetHandler;
 				Assert.Equal(new string[] {"&File", "&Help"}, new string[] {frame.Menu.MenuItems[0].Text, frame.Menu.MenuItems[1].Text});
 				Assert.NotNull(Program.Find<PictureBox>(frame, b => b.Image != null));
 				StatusBar bar = Program.Find<StatusBar>(frame, b => true);
@@ -137,6 +138,8 @@ namespace FenviVo.Tests
 				Assert.Equal("Preferences", bar.Panels[1].ToolTipText);
 
 				Program.WaitFor(() => Program.Find<RegistrationPanel>(frame, p => true) != null);
+				// Showing the registration screen re-creates the handle; GrabControl is still initialised once.
+				Assert.Same(initialised, GrabControl.GetInstance().NetHandler);
 				ComboBox countries = Program.Find<ComboBox>(frame, c => c.Items.Contains("Peru"));
 				Assert.Equal(new object[] {"Argentina", "Chile", "Peru", "Uruguay"}, new System.Collections.ArrayList(countries.Items).ToArray());
 				Program.WaitFor(() => bar.Panels[3].ToolTipText.EndsWith(" ms"));

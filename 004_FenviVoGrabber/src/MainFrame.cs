@@ -816,6 +816,9 @@ namespace FenviVo.Grabber
 		private void OnLoad(object sender, EventArgs e)
 		/*******************************************/
 		{
+			// Load comes again when the handle is re-created (ShowInTaskbar, under Mono): connect once
+			if (null != _grabControl)
+				return;
 			// initalize ui events queue
 			_uiCallbackMessages = System.Collections.Queue.Synchronized(
 			                          new System.Collections.Queue());
