@@ -31,6 +31,14 @@ namespace FenviVo.Tests
 			Assert.Equal(u.ServiceType, v.ServiceType);
 			Assert.Equal(u.SessionCount, v.SessionCount);
 			Assert.Equal(u.RegistrationDate, v.RegistrationDate);
+
+			// a copy, and an update, keep the service type (and the copy the session count)
+			UserInfo copy = new UserInfo(u);
+			Assert.Equal(UserInfo.eServiceType.sPremium, copy.ServiceType);
+			Assert.Equal(7ul, copy.SessionCount);
+			UserInfo updated = new UserInfo();
+			Assert.True(updated.Update(u));
+			Assert.Equal(UserInfo.eServiceType.sPremium, updated.ServiceType);
 		}
 
 		[Fact]

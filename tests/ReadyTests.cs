@@ -259,9 +259,23 @@ namespace FenviVo.Tests
 						notifier = (PopupNotifier)f;
 				Button(frame, "Archive").PerformClick();
 				Program.WaitFor(() => notifier.Notification != null && notifier.Notification.Type == Notification.eType.tError);
+
+				// the fade thread has the window's thread move the popup on screen, which the
+				// cross-thread check lets through; a notice without text shows too
+				Control.CheckForIllegalCrossThreadCalls = true;
+				notifier.Popup(new Notification(null, Notification.eType.tInfo));
+				System.Threading.Thread.Sleep(500);
+				Control.CheckForIllegalCrossThreadCalls = false;
+				for(int i = 0; i < 50 && notifier.Bottom >= Screen.PrimaryScreen.Bounds.Bottom; i++)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(20);
+				}
+				Assert.True(notifier.Bottom < Screen.PrimaryScreen.Bounds.Bottom);
 			}
 			finally
 			{
+				Control.CheckForIllegalCrossThreadCalls = false;
 				frame.Dispose();
 			}
 		}

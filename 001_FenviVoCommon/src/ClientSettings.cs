@@ -33,7 +33,7 @@ namespace FenviVo.Common
 		/// </summary>
 		protected bool Resolve()
 		{
-			bool res = true;
+			bool res = false;
 			try
 			{
 				XmlDocument doc = new XmlDocument();

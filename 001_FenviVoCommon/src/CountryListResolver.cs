@@ -28,7 +28,7 @@ namespace FenviVo.Common
 		/// </summary>
 		protected bool Resolve()
 		{
-			bool res = true;
+			bool res = false;
 			_countryList.Clear();
 			try
 			{

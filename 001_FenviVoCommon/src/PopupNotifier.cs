@@ -7,8 +7,8 @@ namespace FenviVo.Common
 
 	/// <summary>
 	/// Borderless, topmost form that fades in at the bottom-right of the primary screen's working
-	/// area. It stays for the display duration and then fades out. Opacity is changed on a separate
-	/// worker thread.
+	/// area. It stays for the display duration and then fades out. A separate worker thread paces
+	/// the fade and has the window's thread change the location and opacity.
 	/// </summary>
 	public class PopupNotifier : Form
 	{
@@ -50,6 +50,8 @@ namespace FenviVo.Common
 				// If the background file is missing, the background and size set in the designer
 				// are kept.
 				Image image = Image.FromFile(_bgImage);
+				// the previous popup's image is released with its file
+				if (null != this.BackgroundImage) this.BackgroundImage.Dispose();
 				this.BackgroundImage = image;
 				this.Size = new System.Drawing.Size(image.Width, image.Height);
 			} 
@@ -57,6 +59,8 @@ namespace FenviVo.Common
 
 			try 
 			{
+				if (null != _imageHolder.Image) _imageHolder.Image.Dispose();
+				_imageHolder.Image = null;
 				switch (_notification.Type)
 				{
 					case Notification.eType.tError:
@@ -83,7 +87,7 @@ namespace FenviVo.Common
 				case Notification.eType.tError:
 					// Only the four known types set the text. Any other type leaves the label text
 					// from the previous popup.
-					_lblNotification.Text = _notification.Data.ToString();
+					_lblNotification.Text = Convert.ToString(_notification.Data);
 					break;
 				default:
 					break;
@@ -193,9 +197,10 @@ namespace FenviVo.Common
 		{
 			try
 			{
-				// perform correct locating
-				this.Location = new Point(Screen.PrimaryScreen.WorkingArea.Width - this.Width - 5,
-					Screen.PrimaryScreen.WorkingArea.Height - this.Height - 5);
+				// perform correct locating, on the window's thread as every change below
+				this.Invoke(new MethodInvoker(delegate {
+					this.Location = new Point(Screen.PrimaryScreen.WorkingArea.Width - this.Width - 5,
+						Screen.PrimaryScreen.WorkingArea.Height - this.Height - 5); }));
 
 				// The direction travels in the thread name as "True" or "False", written by
 				// bool.ToString in ShowWindow.
@@ -205,11 +210,11 @@ namespace FenviVo.Common
 				// ms per step, about 525 ms in all. Fade-out sleeps 0, so it is nearly instant.
 				int velocity = (openWindow) ? (_popupVelocity/20) : 0;
 				// bring window on top
-				if (openWindow) PopupNotifier.SetForegroundWindow(this.Handle);
+				if (openWindow) this.Invoke(new MethodInvoker(delegate { PopupNotifier.SetForegroundWindow(this.Handle); }));
 				// change opacity until final desired value is reached
 				for (int i = 0; i <= 100; i += OPACITY_MODIFICATION_STEP)
 				{
-					this.Opacity = openWindow ? (i/100d) : (1 - i/100d);
+					this.Invoke(new MethodInvoker(delegate { this.Opacity = openWindow ? (i/100d) : (1 - i/100d); }));
 					try 
 					{
 						System.Threading.Thread.Sleep(velocity);
@@ -264,6 +269,8 @@ namespace FenviVo.Common
 			_thrdPopup = new System.Threading.Thread(new System.Threading.ThreadStart(this.PopupThreadProc));
 			// store opening/closing action in thread name
 			_thrdPopup.Name = show.ToString();
+			// it waits on the window's thread, so it must not keep the program alive at exit
+			_thrdPopup.IsBackground = true;
 			_thrdPopup.Start();
 		}
 

@@ -45,7 +45,7 @@ namespace FenviVo.Common
 				{
 					if (node.Name.Equals("yield"))
 					{
-						// A yield element without a service_type attribute is keyed as sNone. A
+						// A yield element without a service_type attribute is keyed as sBasic. A
 						// repeated key makes Add throw, and the whole policy then falls back to
 						// the defaults.
 						serviceType = Util.GetXmlNodeAttributeValue(node, "service_type", (int)UserInfo.eServiceType.sBasic);

@@ -113,6 +113,8 @@ namespace FenviVo.Common
 				_password = user.Password;
 				_level = user.Level;
 				_accessType = user.AccessType;
+				_serviceType = user.ServiceType;
+				_sessionCount = user.SessionCount;
 				_guid = user.Guid;
 				_registrationDate = user.RegistrationDate;
 				_activationDate = user.ActivationDate;
@@ -518,6 +520,7 @@ namespace FenviVo.Common
 				_password = user.Password;
 				_level = user.Level;
 				_accessType = user.AccessType;
+				_serviceType = user.ServiceType;
 				_guid = user.Guid;
 				_registrationDate = user.RegistrationDate;
 				_activationDate = user.ActivationDate;
