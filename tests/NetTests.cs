@@ -78,6 +78,35 @@ namespace FenviVo.Tests
 				// Idle past its time to live, the server's handler removes itself.
 				Assert.True(removed.WaitOne(10000));
 				Assert.Null(server.GetCommHandler(atServer.RemoteEndPoint));
+
+				// A length split over two segments still frames its message; a message cut short by
+				// the client's close is not passed on, and the handler goes at once.
+				server.CommHandlerTimeToLive = TimeSpan.MaxValue;
+				serverGot.Reset();
+				using(System.Net.Sockets.TcpClient raw = new System.Net.Sockets.TcpClient())
+				{
+					raw.NoDelay = true;
+					raw.Connect(server.LocalEndPoint);
+					System.Net.Sockets.NetworkStream stream = raw.GetStream();
+					stream.Write(BitConverter.GetBytes(3), 0, 2);
+					Thread.Sleep(300);
+					stream.Write(BitConverter.GetBytes(3), 2, 2);
+					stream.Write(new byte[] {1, 2, 3}, 0, 3);
+					Assert.True(serverGot.WaitOne(5000));
+					Assert.Equal(new byte[] {1, 2, 3}, atServer.Data);
+					serverGot.Reset();
+					stream.Write(BitConverter.GetBytes(10), 0, 4);
+					stream.Write(new byte[] {4, 5, 6}, 0, 3);
+				}
+				Program.WaitFor(() => server.ConnectedClients == 0);
+				Assert.False(serverGot.WaitOne(500));
+
+				// A second server on the same port fails Init and says why.
+				TcpServer second = new TcpServer(15603);
+				ErrorEventArgs error = null;
+				second.ErrorEventHandler += delegate(object s, ErrorEventArgs e) { error = e; };
+				Assert.False(second.Init());
+				Assert.Equal(ErrorEventArgs.eType.tTcpSocketError, error.Type);
 			}
 			finally
 			{

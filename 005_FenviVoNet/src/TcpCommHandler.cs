@@ -99,8 +99,13 @@ namespace FenviVo.Net {
 					if(stream_.DataAvailable) {
 						int readCount_ = 0;
 						byte[] inBuffLengthBytes = new byte[4];
-						readCount_ = stream_.Read(inBuffLengthBytes, 0, inBuffLengthBytes.Length);
-						if(readCount_ == inBuffLengthBytes.Length) {
+						// the length may come in more than one segment
+						int lengthReadCount_ = 0;
+						do {
+							readCount_ = stream_.Read(inBuffLengthBytes, lengthReadCount_, inBuffLengthBytes.Length - lengthReadCount_);
+							lengthReadCount_ += readCount_;
+						} while(lengthReadCount_ < inBuffLengthBytes.Length && readCount_ > 0);
+						if(lengthReadCount_ == inBuffLengthBytes.Length) {
 							int totalReadCount_ = 0;
 							int receivedMsgSize = BitConverter.ToInt32(inBuffLengthBytes, 0);
 							if(receivedMsgSize < 0)
@@ -114,10 +119,16 @@ namespace FenviVo.Net {
 								_lastSendReceiveOccuredAt = DateTime.Now;
 							} while(receivedMsgSize > totalReadCount_ && readCount_ > 0);
 							byte[] inBuff = msgStream_.ToArray();
-							//
-							DispatchEvent(new NetEventArgs(inBuff, _remoteEP));
+							// a message cut short by the peer's close is not passed on
+							if(receivedMsgSize == totalReadCount_)
+								DispatchEvent(new NetEventArgs(inBuff, _remoteEP));
 						}
 						//
+					} else if(_socket.Socket.Poll(0, SelectMode.SelectRead) && _socket.Socket.Available == 0) {
+						// readable with nothing to read: the peer has closed or reset the connection.
+						// Uninitialize as the time to live does, on another thread: UnInit waits for this one.
+						ThreadPool.QueueUserWorkItem(delegate { UnInit(); });
+						break;
 					} else {
 						try {Thread.Sleep(50);} catch(Exception) {}
 					}

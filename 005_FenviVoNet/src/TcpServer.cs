@@ -97,6 +97,8 @@ namespace FenviVo.Net {
 					_socket = new TcpListenerEx(localIPArr[localIPArr.Length-1], _localPort);
 					_socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, int.MaxValue);
 					_socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, int.MaxValue);
+					// listening starts here, so a port in use fails Init
+					_socket.Start();
 					_evConnectionAcceptAllowed.Set();
 					//
 					_thrdDispatcher = new Thread(new ThreadStart(DispatcherThreadProc));
@@ -107,7 +109,7 @@ namespace FenviVo.Net {
 					_listenerThreadQueue = new ThreadQueue(_thrdListener);
 					_thrdListener.Start();
 					//
-					while(!_thrdDispatcher.IsAlive && !_thrdListener.IsAlive) {
+					while(!_thrdDispatcher.IsAlive || !_thrdListener.IsAlive) {
 						Thread.Sleep(1);
 					}
 					_isActive = true;
@@ -115,7 +117,8 @@ namespace FenviVo.Net {
 				} catch(Exception e) {
 					Logger.WriteLog(e.Message, Logger.LL_ERROR);
 					Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
-					DispatchEvent(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
+					// the dispatcher may not run yet: the listeners are told here
+					NotifyErrorEventListeners(new ErrorEventArgs(ErrorEventArgs.eType.tTcpSocketError, e.Message));
 				}
 			}
 			return _isActive;
@@ -196,7 +199,6 @@ namespace FenviVo.Net {
 		#region Thread func implementation
 		//
 		protected void ListenerThreadProc() {
-			_socket.Start();
 			Logger.WriteLog(ToString() + "started", Logger.LL_DBG_EXT);
 			while(_socket != null) {
 				try {

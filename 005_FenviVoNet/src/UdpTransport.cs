@@ -154,9 +154,10 @@ namespace FenviVo.Net
             _reportErrors = true;
             try
             {
-                // A local port of 0 leaves the client unbound; otherwise it is bound to that port.
+                // A local port of 0 binds the client to a port the system picks, so the receiver
+                // can wait on it before the first send; otherwise it is bound to that port.
                 _socket = (_localPort == 0
-                            ? new UdpClientEx()
+                            ? new UdpClientEx(new IPEndPoint(IPAddress.Any, 0))
                             : new UdpClientEx((ushort)_localPort));
                 // Threads start only after _socket exists, because the receiver loop exits at once
                 // while _socket is null.
