@@ -11,6 +11,6 @@ namespace FenviVo.Events
 	public delegate void NetEventHandler(object sender, NetEventArgs e);
 	public delegate void UICallbackEventHandler(object sender, UICallbackEventArgs e);
 	public delegate void UIEventHandler(object sender, UIEventArgs e);
-	public delegate void VideoEventHandler(object sender, UIEventArgs e);
+	public delegate void VideoEventHandler(object sender, VideoEventArgs e);
 	public delegate void WaveInDeviceEventHandler(object sender, WaveInDeviceEventArgs e);
 }
