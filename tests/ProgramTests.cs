@@ -69,6 +69,11 @@ namespace FenviVo.Tests
 				Program.WaitFor(() => gc.ExternalIP != null);
 				Assert.Equal(5555, gc.ExternalIP.Port);
 				Assert.Contains("paid@members.example", File.ReadAllText("grabber.xml"));
+				// the password is saved encrypted, and read back
+				Assert.DoesNotContain(">pw<", File.ReadAllText("grabber.xml"));
+				Settings saved = new Settings(null);
+				Assert.True(saved.Load());
+				Assert.Equal("pw", saved.User.Password);
 			}
 			finally
 			{

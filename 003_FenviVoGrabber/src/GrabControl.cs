@@ -403,11 +403,13 @@ namespace FenviVo.Grabber
 		
 		protected void OnSchedulerEvent(object source, ElapsedEventArgs e)
 		{
-			if(IsSchedulerActive)
+			// read once: StopScheduledTasks may clear the field on another thread meanwhile
+			System.Timers.Timer tmrScheduler = _tmrScheduler;
+			if(null != tmrScheduler)
 			{
-				if((double)SCHEDULE_TIMER_INTERVAL != _tmrScheduler.Interval)
+				if((double)SCHEDULE_TIMER_INTERVAL != tmrScheduler.Interval)
 				{
-					_tmrScheduler.Interval = SCHEDULE_TIMER_INTERVAL;
+					tmrScheduler.Interval = SCHEDULE_TIMER_INTERVAL;
 				}
 				Schedule();
 			}
@@ -457,7 +459,10 @@ namespace FenviVo.Grabber
 			DateTime now = DateTime.Now;
 			DateTime onTime = new DateTime(now.Year, now.Month, now.Day, profile.On.Hour, profile.On.Minute, profile.On.Second, 0);
 			DateTime offTime = new DateTime(now.Year, now.Month, now.Day, profile.Off.Hour, profile.Off.Minute, profile.Off.Second, 0);
-			// currentTime >= onTime && currentTime < offTime
+			// currentTime >= onTime && currentTime < offTime, or either of them when the off time
+			// comes first in the day (a schedule over midnight)
+			if(offTime.CompareTo(onTime) < 0)
+				return now.CompareTo(onTime)>=0 || now.CompareTo(offTime) < 0;
 			return now.CompareTo(onTime)>=0 && now.CompareTo(offTime) < 0;
 		}
 		

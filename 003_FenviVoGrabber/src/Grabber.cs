@@ -432,9 +432,11 @@ namespace FenviVo.Grabber
 			Logger.WriteLog(
 				string.Format("grabber {0}: {1}", _profile.Grabber, e));
 
-			if (null != m_StateEventHandler)
+			// read once: a handler may be removed on another thread meanwhile
+			GrabberStateEventHandler stateEventHandler = m_StateEventHandler;
+			if (null != stateEventHandler)
 			{
-				m_StateEventHandler(this, e);
+				stateEventHandler(this, e);
 			}
 		}
 

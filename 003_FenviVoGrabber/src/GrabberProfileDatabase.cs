@@ -49,15 +49,18 @@ namespace FenviVo.Grabber
 					XmlNodeList theNodeList = theDoc.SelectNodes(string.Format("/{0}/{1}", NODE_FENVIVO, NODE_GRABBER_PROFILE));
 					foreach (XmlNode grabberNode in theNodeList)
 					{
-						string profile = GetXmlNodeData(grabberNode, NODE_ENCODER_PROFILE);
-						// The bitrate key is parsed again from the name, so a name without "(N
-						// Kbps" gets the key "-1".
-						list.Add(new GrabberProfile(
-							GetXmlNodeData(grabberNode, NODE_ALIAS), 
-							new KeyValue(Grabber.ExtractProfileBitrate(profile).ToString(), profile),
-							Boolean.Parse(GetXmlNodeData(grabberNode, NODE_SAVE_CAPTURE)),
-							GetXmlNodeData(grabberNode, NODE_CAPTURE_DIR),
-							GetXmlNodeData(grabberNode, NODE_GRABBER)));
+						// a broken profile is left out, and the ones after it are still read
+						try{
+							string profile = GetXmlNodeData(grabberNode, NODE_ENCODER_PROFILE);
+							// The bitrate key is parsed again from the name, so a name without "(N
+							// Kbps" gets the key "-1".
+							list.Add(new GrabberProfile(
+								GetXmlNodeData(grabberNode, NODE_ALIAS), 
+								new KeyValue(Grabber.ExtractProfileBitrate(profile).ToString(), profile),
+								Boolean.Parse(GetXmlNodeData(grabberNode, NODE_SAVE_CAPTURE)),
+								GetXmlNodeData(grabberNode, NODE_CAPTURE_DIR),
+								GetXmlNodeData(grabberNode, NODE_GRABBER)));
+						}catch(Exception e){Console.WriteLine("### " + e.Message);}
 						}
 				}catch(Exception e){Console.WriteLine("### " + e.Message);}
 			}

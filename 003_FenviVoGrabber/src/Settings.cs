@@ -3,6 +3,8 @@
 using System;
 using System.Xml;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 using Microsoft.Win32;
 using FenviVo.Generic;
@@ -95,15 +97,24 @@ namespace FenviVo.Grabber
 			}
 			try
 			{
-				XmlTextReader txtReader = new XmlTextReader(_fileName);
-				// Null resolver keeps the reader from fetching any external DTD or entity the file
-				// references.
-				txtReader.XmlResolver = null;
-				doc.Load(txtReader);
-				txtReader.Close();
+				using(XmlTextReader txtReader = new XmlTextReader(_fileName))
+				{
+					// Null resolver keeps the reader from fetching any external DTD or entity the
+					// file references.
+					txtReader.XmlResolver = null;
+					doc.Load(txtReader);
+				}
 
+				// The password is kept encrypted for the current Windows user; a file written
+				// before holds it as plain text, which is read as it is.
+				string password = Util.GetXmlNodeData(doc, @"/grab/user_inf/psw");
+				try
+				{
+					password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password), null, DataProtectionScope.CurrentUser));
+				}
+				catch(Exception) {}
 				// Reading Guid here may create the registry key as a side effect.
-				_user = new UserInfo(Util.GetXmlNodeData(doc, @"/grab/user_inf/login"), Util.GetXmlNodeData(doc, @"/grab/user_inf/psw"), Guid);
+				_user = new UserInfo(Util.GetXmlNodeData(doc, @"/grab/user_inf/login"), password, Guid);
                 // Level is always set to lClientAdmin, whatever the file holds.
                 _user.Level = UserInfo.eLevel.lClientAdmin;
 
@@ -128,7 +139,7 @@ namespace FenviVo.Grabber
 				XmlDocument doc = new XmlDocument();
 
 				// The file is rebuilt from scratch each time; only login and psw are stored, so
-				// other settings are not persisted.
+				// other settings are not persisted. psw is encrypted for the current Windows user.
 				doc.LoadXml("<grab></grab>");
 				XmlNode node = doc.CreateElement("user_inf");
 				doc.DocumentElement.AppendChild(node);
@@ -139,12 +150,13 @@ namespace FenviVo.Grabber
                 node.AppendChild(nodeCline);
 
                 nodeCline = doc.CreateElement("psw");
-                nodeCline.InnerText = _user.Password;
+                nodeCline.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(_user.Password), null, DataProtectionScope.CurrentUser));
                 node.AppendChild(nodeCline);
 
-				XmlTextWriter writer = new XmlTextWriter(_fileName, System.Text.Encoding.UTF8);
-				doc.Save(writer);
-				writer.Close();
+				using(XmlTextWriter writer = new XmlTextWriter(_fileName, System.Text.Encoding.UTF8))
+				{
+					doc.Save(writer);
+				}
 				// Cleared only after a successful write, so a failed save is retried at
 				// finalization.
 				_isModified = false;
@@ -257,21 +269,23 @@ namespace FenviVo.Grabber
 			{
 				try
 				{
-					RegistryKey regKey = Registry.LocalMachine.OpenSubKey(REG_KEY_FENVIVO_GRABBER);
-
-					// An existing value is reused, so the identifier stays stable across runs.
-					if(regKey != null && regKey.GetValue(REG_VALUE_GUID) != null)
+					using(RegistryKey regKey = Registry.LocalMachine.OpenSubKey(REG_KEY_FENVIVO_GRABBER))
 					{
-						return new Guid((string)regKey.GetValue(REG_VALUE_GUID));
+						// An existing value is reused, so the identifier stays stable across runs.
+						if(regKey != null && regKey.GetValue(REG_VALUE_GUID) != null)
+						{
+							return new Guid((string)regKey.GetValue(REG_VALUE_GUID));
+						}
 					}
 
-					regKey = Registry.LocalMachine.CreateSubKey(REG_KEY_FENVIVO_GRABBER);
-
-					// Stored as an upper-case string and parsed back, so the returned value
-					// matches the registry.
-					regKey.SetValue(REG_VALUE_GUID, System.Guid.NewGuid().ToString().ToUpper());
+					using(RegistryKey regKey = Registry.LocalMachine.CreateSubKey(REG_KEY_FENVIVO_GRABBER))
+					{
+						// Stored as an upper-case string and parsed back, so the returned value
+						// matches the registry.
+						regKey.SetValue(REG_VALUE_GUID, System.Guid.NewGuid().ToString().ToUpper());
 					
-					return new Guid((string)regKey.GetValue(REG_VALUE_GUID));
+						return new Guid((string)regKey.GetValue(REG_VALUE_GUID));
+					}
 
 				}
 				catch(Exception)
