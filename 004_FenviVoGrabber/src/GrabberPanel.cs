@@ -285,6 +285,9 @@ namespace FenviVo.Grabber
 			{
 				if( disposing )
 				{
+					// the grabber outlives the panel: it stops reporting here
+					if (null != _grabber)
+						_grabber.StateEventHandler -= new GrabberStateEventHandler(OnGrabberStateEvent);
 					if( components != null )
 						components.Dispose();
 				}
@@ -419,6 +422,7 @@ namespace FenviVo.Grabber
 				// nothing.
 				_grabControl.DistributeGrabberStatus(_grabber);
 			}
+			d.Dispose();
 		}
 		
 		private void OnProfileAliasChanged(object source, EventArgs e)

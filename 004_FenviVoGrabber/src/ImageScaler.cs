@@ -5,11 +5,13 @@ namespace GrabControlAPI
 	public class ImageScaler
 	{
 		/// <summary>
-		/// A copy of the image drawn size by size pixels.
+		/// A copy of the image drawn size by size pixels. The image itself is disposed, which
+		/// releases the file it was loaded from.
 		/// </summary>
 		public static Image ScaleImage(Image image, int size)
 		{
-			return new Bitmap(image, size, size);
+			using (image)
+				return new Bitmap(image, size, size);
 		}
 	}
 }

@@ -275,7 +275,7 @@ namespace FenviVo.Grabber
 			try {
 				// Event handlers are detached before the control instance is destroyed, so late
 				// events do not reach a disposed form. Any exception here, including a null
-				// control, is swallowed and also skips the base dispose.
+				// control, is swallowed; the base dispose still runs.
 				if (disposing) {
 					// unhook events
 					_grabControl.ConnectivityChanged -= new ConnectivityEventHandler(OnConnectivityChanged);
@@ -291,10 +291,10 @@ namespace FenviVo.Grabber
 					if(components != null)
 						components.Dispose();
 				}
-				// call base
-				base.Dispose(disposing);
 			} catch (Exception) {
 			}
+			// call base
+			base.Dispose(disposing);
 		}
 
 		#region Windows Form Designer generated code
@@ -634,7 +634,9 @@ namespace FenviVo.Grabber
 							// With no devices the window shows a message and the error icon
 							// instead of an empty tab control.
 							if (_grabControl.Grabbers.Count > 0) {
-								// prepare tab control
+								// prepare tab control, in place of the one an earlier Ready built
+								if (null != _tabControlGrabbers)
+									_tabControlGrabbers.Dispose();
 								_tabControlGrabbers = new System.Windows.Forms.TabControl();
 								// Tab size is taken from a throwaway GrabberPanel built with null
 								// arguments, so its constructor must tolerate nulls. The form
@@ -674,6 +676,7 @@ namespace FenviVo.Grabber
 						case GrabControl.eState.sDisconnected:
 							ClearCenter();
 							SetIcon(eStateIcon.sError);
+							this.Controls.Add(_lblMessage);
 							_lblMessage.Text = "Connecting...";
 							this.Size = new System.Drawing.Size(WIDTH, UNSPECIFIED_STATE_HEIGHT);
 							break;

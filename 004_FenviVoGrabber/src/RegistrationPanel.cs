@@ -46,7 +46,8 @@ namespace FenviVo.Grabber
 			InitializeComponent();
 
 			_mainFrame = mainFrame;
-			_txtLogin.Text = _mainFrame.Control.Settings.User.Login;
+			// the box holds the part before the suffix that the label beside it shows
+			_txtLogin.Text = _mainFrame.Control.Settings.User.Login.Replace("@members.example", "");
 			_txtFirstName.Text = _mainFrame.Control.Settings.User.FirstName;
 			_txtLastName.Text = _mainFrame.Control.Settings.User.LastName;
 			_txtEmail.Text = _mainFrame.Control.Settings.User.Email;
