@@ -1,9 +1,9 @@
 namespace FenviVo.Grabber
 {
 	/// <summary>
-	/// Summary description for UserAccountStatusChnaged.
+	/// Summary description for UserAccountStatusChanged.
 	/// </summary>
-	public class UserAccountStatusChnagedNotification
+	public class UserAccountStatusChangedNotification
 	{
 		#region Fields
 
@@ -17,7 +17,7 @@ namespace FenviVo.Grabber
 		/// <summary>
 		/// Description stays an empty string, never null, when none is given.
 		/// </summary>
-		public UserAccountStatusChnagedNotification(FenviVo.Common.eUserAccountStatus status)
+		public UserAccountStatusChangedNotification(FenviVo.Common.eUserAccountStatus status)
 		{
 			_status = status;
 		}
@@ -25,7 +25,7 @@ namespace FenviVo.Grabber
 		/// <summary>
 		/// Both values are fixed at construction; the properties are read-only.
 		/// </summary>
-		public UserAccountStatusChnagedNotification(FenviVo.Common.eUserAccountStatus status, string description)
+		public UserAccountStatusChangedNotification(FenviVo.Common.eUserAccountStatus status, string description)
 		{
 			_status = status;
 			_description = description;
