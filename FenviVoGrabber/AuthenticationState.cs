@@ -24,7 +24,7 @@ namespace FenviVo.Grabber
 		protected System.Threading.Timer _controlTimer = null;
 
 		public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
+            Logger.WriteLog("Entering " + ToString(), Logger.LL_INFO);
 			_app = app;
 			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
             _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Authenticating..."));
@@ -33,7 +33,7 @@ namespace FenviVo.Grabber
 		}
 		public override void UnInit() {
 			StopControlTimer();
-            Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
+            Logger.WriteLog("Leaving " + ToString(), Logger.LL_INFO);
 		}
 		protected void StartControlTimer() {
 			StopControlTimer();

@@ -17,11 +17,11 @@ namespace FenviVo.Grabber
 	{
 		protected ConnectedState(GrabControl.eState state):base(state){}
 		public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
+            Logger.WriteLog("Entering " + ToString(), Logger.LL_INFO);
 			_app = app;
 		}
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
+            Logger.WriteLog("Leaving " + ToString(), Logger.LL_INFO);
 		}
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
 			// default handling

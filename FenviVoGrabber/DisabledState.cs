@@ -20,12 +20,12 @@ namespace FenviVo.Grabber
 		protected static DisabledState _this = null;
 
 		public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + ToString(), Logger.eLoglevel.llINFO);
+            Logger.WriteLog("Entering " + ToString(), Logger.LL_INFO);
 			_app = app;
 			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
 		}
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + ToString(), Logger.eLoglevel.llINFO);
+            Logger.WriteLog("Leaving " + ToString(), Logger.LL_INFO);
         }
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
 			switch ( NetMessage.ExtractID(e.Data) ) {

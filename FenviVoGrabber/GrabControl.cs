@@ -233,8 +233,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, (UInt64)Logger.eLogCommon.Error);
-				Logger.WriteLog(ex.StackTrace, (UInt64)Logger.eLogCommon.Error);
+				Logger.WriteLog(ex.Message, Logger.LL_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_ERROR);
 			}
 		}
 		// netEventLock, _state.HandleNetEvent, NotifyConnectivityListeners
@@ -250,8 +250,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, (UInt64)Logger.eLogCommon.Error);
-				Logger.WriteLog(ex.StackTrace, (UInt64)Logger.eLogCommon.Error);
+				Logger.WriteLog(ex.Message, Logger.LL_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_ERROR);
 			}
 		}
 		// errorEventLock, _state.HandleErrorEvent

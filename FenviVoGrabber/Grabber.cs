@@ -121,7 +121,7 @@ namespace FenviVo.Grabber
 			m_ThreadQueue.Enqueue(new ThreadMessage(1));
 			try{
 				m_thrdDispatcher.Join();
-			}catch(Exception e){Logger.WriteLog(e.Message, 1); Logger.WriteLog(e.StackTrace, 1);}
+			}catch(Exception e){Logger.WriteLog(e.Message, Logger.LL_ERROR); Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);}
 			m_thrdDispatcher = null;
 		}
 
@@ -252,7 +252,7 @@ namespace FenviVo.Grabber
 					_lastErrorDescription = se.Message;
 					Logger.WriteLog(
 						string.Format("exception \"{0}\" in {1}", se.Message, _profile.Grabber), 
-						1);
+						Logger.LL_ERROR);
 			
 					NotifyStateEventListeners(
 						new GrabberStateEventArgs(eGrabberState.sError, 
@@ -412,7 +412,7 @@ namespace FenviVo.Grabber
 			_lastErrorDescription = string.Format("{0} ({1})", hResult, sMessage);
 			Logger.WriteLog(
 				string.Format("error {0} ({1}) in {2}", hResult, sMessage, _profile.Grabber), 
-				1);
+				Logger.LL_ERROR);
 			if (notifyUI)
 			{
 				NotifyStateEventListeners(
@@ -503,7 +503,7 @@ namespace FenviVo.Grabber
 						break;
 					}
 				}
-			}catch(Exception e){Logger.WriteLog(e.Message, 1); Logger.WriteLog(e.StackTrace, 1);}
+			}catch(Exception e){Logger.WriteLog(e.Message, Logger.LL_ERROR); Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);}
 			return bitRate;
 		}
 

@@ -23,7 +23,7 @@ namespace FenviVo.Grabber
 		protected ReadyState(GrabControl.eState state) : base(state) { }
 		public override void Init(GrabControl app)
 		{
-			Logger.WriteLog("Entering " + this, (UInt64)Logger.eLogCommon.Journal);
+			Logger.WriteLog("Entering " + this, Logger.LL_INFO);
 			_lastExpirationNotification = DateTime.Now.Subtract(TimeSpan.FromDays(10));
 			_app = app;
 			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tControlStateChanged, (byte)_state));
@@ -33,7 +33,7 @@ namespace FenviVo.Grabber
 		
 		public override void UnInit()
 		{
-			Logger.WriteLog("Leaving " + this, (UInt64)Logger.eLogCommon.Journal);
+			Logger.WriteLog("Leaving " + this, Logger.LL_INFO);
 		}
 		
 		public override void HandleNetEvent(object sender, NetEventArgs e)

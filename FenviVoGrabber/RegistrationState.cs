@@ -24,7 +24,7 @@ namespace FenviVo.Grabber
 		protected RegistrationState(GrabControl.eState state) : base(state) { }
 		public override void Init(GrabControl app)
 		{
-			Logger.WriteLog("Entering " + this, (UInt64)Logger.eLogCommon.Journal);
+			Logger.WriteLog("Entering " + this, Logger.LL_INFO);
 			_app = app;
 			_app.Settings.User.Login = "";
 			_app.Settings.User.Password = "";
@@ -35,7 +35,7 @@ namespace FenviVo.Grabber
 		public override void UnInit()
 		{
 			StopControlTimer();
-			Logger.WriteLog("Leaving " + this, (UInt64)Logger.eLogCommon.Journal);
+			Logger.WriteLog("Leaving " + this, Logger.LL_INFO);
 		}
 		
 		protected void StartControlTimer()

@@ -123,8 +123,8 @@ namespace FenviVo.Grabber
 			catch(Exception ex)
 			{
 				// On failure Load returns false and leaves the previous user in place.
-				Logger.WriteLog(ex.Message, (ulong)LogginSource.Grabber);
-				Logger.WriteLog(ex.StackTrace, (ulong)LogginSource.Grabber);
+				Logger.WriteLog(ex.Message, Logger.LL_GRABBER);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_GRABBER);
 			}
 
 			return result;
@@ -164,8 +164,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, (ulong)LogginSource.Grabber);
-				Logger.WriteLog(ex.StackTrace, (ulong)LogginSource.Grabber);
+				Logger.WriteLog(ex.Message, Logger.LL_GRABBER);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_GRABBER);
 			}
 
 			return result;
@@ -181,8 +181,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, (ulong)LogginSource.Grabber);
-				Logger.WriteLog(ex.StackTrace, (ulong)LogginSource.Grabber);
+				Logger.WriteLog(ex.Message, Logger.LL_GRABBER);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_GRABBER);
 			}
 
 			return result;

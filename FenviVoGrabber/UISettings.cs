@@ -37,8 +37,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, (ulong)LogginSource.Grabber);
-				Logger.WriteLog(ex.StackTrace, (ulong)LogginSource.Grabber);
+				Logger.WriteLog(ex.Message, Logger.LL_GRABBER);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_GRABBER);
 			}
 			return false;
 		}
@@ -57,8 +57,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, (ulong)LogginSource.Grabber);
-				Logger.WriteLog(ex.StackTrace, (ulong)LogginSource.Grabber);
+				Logger.WriteLog(ex.Message, Logger.LL_GRABBER);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_GRABBER);
 			}
 			return false;
 		}

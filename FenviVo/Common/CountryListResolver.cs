@@ -44,13 +44,13 @@ namespace FenviVo.Common
 				foreach(XmlNode n in listNode.ChildNodes)
 					_countryList.Add(n.InnerText);
 
-				Logger.WriteLog(string.Format("CountryList resolver found {0} countries", _countryList.Count), 8);
+				Logger.WriteLog(string.Format("CountryList resolver found {0} countries", _countryList.Count), Logger.LL_INFO);
 				res = true;
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1);
-				Logger.WriteLog(ex.StackTrace, 1);
+				Logger.WriteLog(ex.Message, Logger.LL_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_ERROR);
 			}
 			return res;
 		}

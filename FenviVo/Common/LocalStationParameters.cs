@@ -50,8 +50,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1);
-				Logger.WriteLog(ex.StackTrace, 1);
+				Logger.WriteLog(ex.Message, Logger.LL_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_ERROR);
 				return false;
 			}
 		}
@@ -72,8 +72,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1);
-				Logger.WriteLog(ex.StackTrace, 1);
+				Logger.WriteLog(ex.Message, Logger.LL_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LL_ERROR);
 			}
 		}
 

@@ -105,8 +105,8 @@ namespace FenviVo.Common
 				} 
 				catch (Exception e) 
 				{
-					Logger.WriteLog(e.Message, 1ul);
-					Logger.WriteLog(e.StackTrace, 1ul);
+					Logger.WriteLog(e.Message, Logger.LL_ERROR);
+					Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 				}
 			}
 			return result;
@@ -134,8 +134,8 @@ namespace FenviVo.Common
 			} 
 			catch (Exception e) 
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 			return result;
 		}
@@ -172,8 +172,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception e) 
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 			return false;
 		}
@@ -243,8 +243,8 @@ namespace FenviVo.Common
 			} 
 			catch (Exception e) 
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 			return result;
 		}
@@ -258,8 +258,8 @@ namespace FenviVo.Common
 			} 
 			catch (Exception e) 
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 			return result;
 		}

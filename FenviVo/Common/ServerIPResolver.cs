@@ -58,8 +58,8 @@ namespace FenviVo.Common
 			} 
 			catch(Exception e) 
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 			return result;
 		}

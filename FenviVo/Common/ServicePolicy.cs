@@ -59,8 +59,8 @@ namespace FenviVo.Common
 				// Any failure discards yields already read and replaces them with the three
 				// built-in tiers.
 				CreateDefaultPolicy();
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 		}
 
@@ -91,8 +91,8 @@ namespace FenviVo.Common
 			} 
 			catch (Exception e) 
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LL_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
 			}
 			return result;
 		}

@@ -4,38 +4,19 @@ using System.IO;
 namespace FenviVo.Generic
 {
 	/// <summary>
-	/// The source that a grabber's settings log under.
-	/// </summary>
-	public enum LogginSource : ulong
-	{
-		Grabber = 2
-	}
-
-	/// <summary>
 	/// Writes time-stamped lines, each with its channel, to the log file that OpenLog opens; before
 	/// OpenLog and after CloseLog the lines go to the console.
 	/// </summary>
 	public class Logger
 	{
-		public const ulong LL_ERROR		= 1;
-		public const ulong LL_DBG_EXT	= 16;
-
-		public enum eLogCommon : ulong
-		{
-			Error = 1,
-			Journal = 8
-		}
-
-		public enum LogChannelID : uint
-		{
-			Error = 1,
-			Net_ReceivedMessages = 32
-		}
-
-		public enum eLoglevel : ulong
-		{
-			llINFO = 8
-		}
+		public const ulong LL_ERROR			= 1;
+		/// <summary>
+		/// The channel that a grabber's settings log under.
+		/// </summary>
+		public const ulong LL_GRABBER		= 2;
+		public const ulong LL_INFO			= 8;
+		public const ulong LL_DBG_EXT		= 16;
+		public const ulong LL_NET_RECEIVED	= 32;
 
 		private static StreamWriter _writer = null;
 		private static object _lock = new object();
@@ -80,11 +61,6 @@ namespace FenviVo.Generic
 		public static void WriteLog(string text)
 		{
 			WriteLog(text, 0ul);
-		}
-
-		public static void WriteLog(string text, eLoglevel level)
-		{
-			WriteLog(text, (ulong)level);
 		}
 
 		public static void WriteLog(string text, ulong channel)

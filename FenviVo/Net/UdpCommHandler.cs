@@ -86,8 +86,8 @@ namespace FenviVo.Net
                                 // closing the socket during shutdown is not logged as a failure.
                                 if (_reportErrors)
                                 {
-                                    Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                                    Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                                    Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                                    Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
                                     //-- notify handlers
                                     NotifyErrorEventListeners(new ErrorEventArgs(ErrorEventArgs.eType.tUdpSocketError, e.Message));
                                 }
@@ -102,7 +102,7 @@ namespace FenviVo.Net
         /// </summary>
         protected override void ReceiverThreadProc()
         {
-            Logger.WriteLog(this.ToString() + "started...", (uint)Logger.LogChannelID.Net_ReceivedMessages);
+            Logger.WriteLog(this.ToString() + "started...", Logger.LL_NET_RECEIVED);
             // Restarts receiving after an exception for as long as _socket is set; UnInit setting
             // it to null is what ends this loop.
             while (_socket != null)
@@ -132,8 +132,8 @@ namespace FenviVo.Net
                 {
                     if (_reportErrors)
                     {
-                        Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                        Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                        Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                        Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
                     }
                     // Marks the handler inactive after any receive error, even though the outer
                     // loop goes on receiving while _socket is set.
@@ -165,8 +165,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
                 //-- cleanup
                 if (_socket != null)
                 {
@@ -207,8 +207,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
             }
             return status;
         }
@@ -271,8 +271,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
             }
             return status;
         }
@@ -287,8 +287,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
             }
             return status;
 
@@ -304,8 +304,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
             }
             return status;
         }
@@ -318,8 +318,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
             }
         }
 
@@ -334,8 +334,8 @@ namespace FenviVo.Net
             }
             catch (Exception e)
             {
-                Logger.WriteLog(this.ToString() + e.Message, (uint)Logger.LogChannelID.Error);
-                Logger.WriteLog(this.ToString() + e.StackTrace, (uint)Logger.LogChannelID.Error);
+                Logger.WriteLog(this.ToString() + e.Message, Logger.LL_ERROR);
+                Logger.WriteLog(this.ToString() + e.StackTrace, Logger.LL_ERROR);
             }
         }
 
