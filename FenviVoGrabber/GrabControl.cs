@@ -312,7 +312,7 @@ namespace FenviVo.Grabber
 			
 			if(eGrabberState.sRunning == e.State)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tGrabberModeChanged, (byte)0));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tGrabberModeChanged, (byte)eMode.mOn));
 				return;
 			}
 			
@@ -327,7 +327,7 @@ namespace FenviVo.Grabber
 			}
 			if(!isActive)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tGrabberModeChanged, (byte)1));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tGrabberModeChanged, (byte)eMode.mOff));
 			}
 		}
 		
@@ -384,7 +384,7 @@ namespace FenviVo.Grabber
 			_tmrScheduler.Elapsed += new ElapsedEventHandler(OnSchedulerEvent);
 			_tmrScheduler.AutoReset = true;
 			_tmrScheduler.Enabled = true;
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSchedulerStateChanged, (byte)0));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSchedulerStateChanged, (byte)eSchedulerState.sAuto));
 		}
 		
 		public void StopScheduledTasks()
@@ -398,7 +398,7 @@ namespace FenviVo.Grabber
 			{
 				g.Stop();
 			}
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSchedulerStateChanged, (byte)1));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSchedulerStateChanged, (byte)eSchedulerState.sManual));
 		}
 		
 		protected void OnSchedulerEvent(object source, ElapsedEventArgs e)

@@ -111,14 +111,14 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// The stop request is queued ahead of message ID 1, so the dispatcher handles it before
+		/// The stop request is queued ahead of TM_QUIT, so the dispatcher handles it before
 		/// the Join below returns.
 		/// </summary>
 		public void UnInit()
 		{
 			Stop();
 						
-			m_ThreadQueue.Enqueue(new ThreadMessage(1));
+			m_ThreadQueue.Enqueue(new ThreadMessage(ThreadMessage.TM_QUIT));
 			try{
 				m_thrdDispatcher.Join();
 			}catch(Exception e){Logger.WriteLog(e.Message, Logger.LL_ERROR); Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);}

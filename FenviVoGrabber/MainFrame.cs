@@ -242,13 +242,13 @@ namespace FenviVo.Grabber
 			_statusBarPanelSchedulerState = new StatusBarPanel();
 			_statusBarPanelSchedulerState.AutoSize = StatusBarPanelAutoSize.Contents;
 			_statusBar.Panels.Add(_statusBarPanelSchedulerState);
-			// It starts on index 1, the "off" icon.
-			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[1];
+			// It starts with the "off" icon.
+			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[(int)GrabControl.eSchedulerState.sManual];
 
 			_statusBarPanelConnectivity = new StatusBarPanel();
 			_statusBarPanelConnectivity.AutoSize = StatusBarPanelAutoSize.Contents;
 			_statusBar.Panels.Add(_statusBarPanelConnectivity);
-			_statusBarPanelConnectivity.Icon = _iconConnectivity[3];
+			_statusBarPanelConnectivity.Icon = _iconConnectivity[(int)ConnectivityEventArgs.eLevel.lNone];
 			//
 			_statusBar.PanelClick +=new StatusBarPanelClickEventHandler(OnStatusBarPanelClick);
 

@@ -37,7 +37,7 @@ namespace FenviVo.Common
 		/// Before a file is loaded, every notification bit is set. A file without a
 		/// notification/type element loads as NOTIFICATION_NONE.
 		/// </summary>
-		private ulong _notificationType = 0xFFFFFFFFFFFFFFFF;
+		private ulong _notificationType = NOTIFICATION_ALL;
 
 		public PresenceServerSettings(string file)
 		{
@@ -160,7 +160,7 @@ namespace FenviVo.Common
 				_webClientInactivityTimeout = Util.GetXmlNodeData(xmlDoc, "/presence_server/web_client_inactivity_timeout", 2000);
 				// notification options
 				_notificationDestination = Util.GetXmlNodeData(xmlDoc, "/presence_server/notification/destination");
-				_notificationType = Util.GetXmlNodeData(xmlDoc, "/presence_server/notification/type", (ulong)0);
+				_notificationType = Util.GetXmlNodeData(xmlDoc, "/presence_server/notification/type", NOTIFICATION_NONE);
 				
 				// A missing major or minor gives version 1.0.
 				_minGrabberVersion = new Version(Util.GetXmlNodeData(xmlDoc, "/presence_server/min_grabber_version/major", 1), 
