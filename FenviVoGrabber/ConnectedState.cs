@@ -49,7 +49,7 @@ namespace FenviVo.Grabber
 							ArrayList data = new ArrayList();
 							foreach ( Grabber grabber in _app.Grabbers ) {
 								data.Add( new GrabberStatus( _app.ExternalIP, Dns.GetHostName(), grabber.Profile.Alias, grabber.Profile.Grabber,
-                                                             grabber.Profile.EncoderProfile.Key.ToString(), grabber.Profile.PublishingPoint,
+                                                             grabber.Profile.EncoderProfile.Key, grabber.Profile.PublishingPoint,
                                                              grabber.Profile.On.ToString(), grabber.Profile.Off.ToString(), grabber.Profile.AlwaysOn,
                                                              grabber.State, grabber.Guid, grabber.Profile.SaveCapture,
                                                              (eGrabberState.sError == grabber.State ?

@@ -259,7 +259,7 @@ namespace FenviVo.Grabber
 		{
 			lock(_errorEventLock)
 			{
-				_state.HandleErrorEvent(sender, (ErrorEventArgs)e);
+				_state.HandleErrorEvent(sender, e);
 			}//lock
 		}
 		// internalEventLock, _state.HandleInternalEvent
@@ -267,7 +267,7 @@ namespace FenviVo.Grabber
 		{
 			lock(_internalEventLock)
 			{
-				_state.HandleInternalEvent(sender, (InternalEventArgs)e);
+				_state.HandleInternalEvent(sender, e);
 			}//lock
 		}
 
@@ -278,7 +278,7 @@ namespace FenviVo.Grabber
 			if(_ConnectivityChanged != null)
 			{
 				// important call
-				_ConnectivityChanged(this, (ConnectivityEventArgs)e);
+				_ConnectivityChanged(this, e);
 			}
 		}
 		
@@ -337,7 +337,7 @@ namespace FenviVo.Grabber
 			statuses.Add(new GrabberStatus(_externalIP, Dns.GetHostName(), 
 												g.Profile.Alias, 
 												g.Profile.Grabber, 
-												g.Profile.EncoderProfile.Key.ToString(), 
+												g.Profile.EncoderProfile.Key, 
 												g.Profile.PublishingPoint, 
 												g.Profile.On.ToString(),
 												g.Profile.Off.ToString(),
@@ -351,20 +351,19 @@ namespace FenviVo.Grabber
 		
 		public void DistributeGrabberActivationReport(Grabber g, eMode mode, eActivationType activeType)
 		{
-			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(eOriginatorType.oGrabber, g.Profile.Alias, activeType, mode, int.Parse(g.Profile.EncoderProfile.Key.ToString())));
+			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(eOriginatorType.oGrabber, g.Profile.Alias, activeType, mode, int.Parse(g.Profile.EncoderProfile.Key)));
 		}
 		
 		public bool SendRegistrationRequest(UserInfo user)
 		{
 			bool bSent = _netHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.oGrabber, user));
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, string.Format(bSent ? "Registering, please wait..." : "Registration request hasn not been sent")));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, bSent ? "Registering, please wait..." : "Registration request hasn not been sent"));
 			return bSent;
 		}
 		
 		public bool SendAuthenticationRequest(UserInfo user)
 		{
-			bool bSent = _netHandler.SendMessageToPresenceServer(new AuthenticationReq(eOriginatorType.oGrabber, user));
-			return bSent;
+			return _netHandler.SendMessageToPresenceServer(new AuthenticationReq(eOriginatorType.oGrabber, user));
 		}
 		
 		public bool LoadConfiguration()

@@ -549,8 +549,7 @@ namespace FenviVo.Grabber
 			// Seeded from the millisecond field alone, so only 1000 seeds are possible; the result
 			// lies in 1024 to 64999.
 			Random rand = new Random(System.DateTime.Now.Millisecond);
-			int port = rand.Next(1024, 65000);
-			return port;
+			return rand.Next(1024, 65000);
 		}
 	}
 }

@@ -612,7 +612,7 @@ namespace FenviVo.Grabber
 						    state == GrabControl.eSchedulerState.sAuto ? "Scheduler On" : "Scheduler Off";
 						// scheduler toggle menu item
 						_menuItemScheduler.Checked =
-						    state == GrabControl.eSchedulerState.sAuto ? true : false;
+						    state == GrabControl.eSchedulerState.sAuto;
 						break;
 
 					case UICallbackEventArgs.eType.tCollectUserInfo:

@@ -37,7 +37,7 @@ namespace FenviVo.Grabber
 		{
 			lock(_errorEventLock)
 			{
-				NotifyErrorEventListeners((ErrorEventArgs)e);
+				NotifyErrorEventListeners(e);
 			}
 		}
 		/// netEventLock, NotifyNetEventListeners
@@ -45,45 +45,39 @@ namespace FenviVo.Grabber
 		{
 			lock(_netEventLock)
 			{
-				NotifyNetEventListeners((NetEventArgs)e);
+				NotifyNetEventListeners(e);
 			}
 		}
 		protected void NotifyNetEventListeners(NetEventArgs e)
 		{
 			if(_netEventHandler != null)
 			{
-				_netEventHandler(this, (NetEventArgs)e);
+				_netEventHandler(this, e);
 			}
 		}
 		protected void NotifyErrorEventListeners(ErrorEventArgs e)
 		{
 			if(_errorEventHandler != null)
 			{
-				_errorEventHandler(this, (ErrorEventArgs)e);
+				_errorEventHandler(this, e);
 			}
 		}
 		
 		public bool Init()
 		{
 			UnInit();
-			bool result = false;
-			result = CreatePresenceServerHandler();
-			return result;
+			return CreatePresenceServerHandler();
 		}
 		public bool UnInit()
 		{
-			bool result = false;
-			result = DestroyPresenceServerHandler();
-			return result;
+			return DestroyPresenceServerHandler();
 		}
 		public bool CreatePresenceServerHandler()
 		{
-			bool bResult = false;
 			_presenceServerHandler = new UdpCommHandler(5555);
 			_presenceServerHandler.NetEventHandler += new NetEventHandler(this.OnNetEvent);
 			_presenceServerHandler.ErrorEventHandler += new ErrorEventHandler(this.OnErrorEvent);
-			bResult = _presenceServerHandler.Init();
-			return bResult;
+			return _presenceServerHandler.Init();
 		}
 		
 		public bool DestroyPresenceServerHandler()

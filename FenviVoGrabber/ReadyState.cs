@@ -39,8 +39,7 @@ namespace FenviVo.Grabber
 		public override void HandleNetEvent(object sender, NetEventArgs e)
 		{
 			base.HandleNetEvent(sender, e);
-			UInt16 msgId = NetMessage.ExtractID(e.Data);
-			switch(msgId)
+			switch(NetMessage.ExtractID(e.Data))
 			{
 				case PingReply.ID:
 				{
@@ -53,10 +52,10 @@ namespace FenviVo.Grabber
 						{
 							_app.SetState(AuthenticationState.GetInstance());
 						}
-						switch((eUserAccountStatus)msg.UserAccountStatus)
+						switch(msg.UserAccountStatus)
 						{
 							case eUserAccountStatus.sValid:
-								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, String.Format("{0}",UserInfo.ServiceTypes[(int)msg.ServiceType])));
+								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, UserInfo.ServiceTypes[(int)msg.ServiceType]));
 								break;
 							case eUserAccountStatus.sAboutToExpire:
 								_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.tSetStatusMessage, "Service is about to expire"));

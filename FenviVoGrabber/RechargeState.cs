@@ -37,8 +37,7 @@ namespace FenviVo.Grabber
 		public override void HandleNetEvent(object sender, NetEventArgs e)
 		{
 			base.HandleNetEvent(sender, e);
-			UInt16 msgId = NetMessage.ExtractID(e.Data);
-			switch(msgId)
+			switch(NetMessage.ExtractID(e.Data))
 			{
 				case PingReply.ID:
 				{
@@ -47,7 +46,7 @@ namespace FenviVo.Grabber
 					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
 						_app.HandlePingReply(msg);
-						switch((eUserAccountStatus)msg.UserAccountStatus)
+						switch(msg.UserAccountStatus)
 						{
 							case eUserAccountStatus.sValid:
 							case eUserAccountStatus.sAboutToExpire:

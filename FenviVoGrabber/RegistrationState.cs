@@ -61,8 +61,7 @@ namespace FenviVo.Grabber
 		public override void HandleNetEvent(object sender, NetEventArgs e)
 		{
 			base.HandleNetEvent(sender, e);
-			UInt16 msgId = NetMessage.ExtractID(e.Data);
-			switch(msgId)
+			switch(NetMessage.ExtractID(e.Data))
 			{
 				case PingReply.ID:
 				{
@@ -71,7 +70,7 @@ namespace FenviVo.Grabber
 					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
 						_app.HandlePingReply(msg);
-						switch((eUserAccountStatus)msg.UserAccountStatus)
+						switch(msg.UserAccountStatus)
 						{
 							case eUserAccountStatus.sExpired:
 								_app.SetState(RechargeState.GetInstance());
@@ -91,7 +90,7 @@ namespace FenviVo.Grabber
 					RegistrationResp msg = new RegistrationResp(e.Data);
 					if(msg.IsValid && eOriginatorType.oPresenceServer == msg.OriginatorType)
 					{
-						switch((eUserAccountStatus)msg.UserAccountStatus)
+						switch(msg.UserAccountStatus)
 						{
 							case eUserAccountStatus.sValid:
 							case eUserAccountStatus.sAboutToExpire:

@@ -92,8 +92,7 @@ namespace FenviVo.Grabber
 			// whether that write succeeded.
 			if(!File.Exists(_fileName))
 			{
-				result = Init();
-				return result;
+				return Init();
 			}
 			try
 			{

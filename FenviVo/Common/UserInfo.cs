@@ -18,40 +18,35 @@ namespace FenviVo.Common
 		{
 			get
 			{
-				string[] l = new string[] { "Restricted", "Client Administrator", "System Administrator" };
-				return l;
+				return new string[] { "Restricted", "Client Administrator", "System Administrator" };
 			}
 		}
 		public static string[] Genders
 		{
 			get
 			{
-				string[] g = new string[] { "Unspecified", "Male", "Female" };
-				return g;
+				return new string[] { "Unspecified", "Male", "Female" };
 			}
 		}
 		public static string[] ServiceTypes
 		{
 			get
 			{
-				string[] s = new string[] { "Basic", "Advanced", "Premium" };
-				return s;
+				return new string[] { "Basic", "Advanced", "Premium" };
 			}
 		}
 		public static string[] AccessTypes
 		{
 			get
 			{
-				string[] t = new string[] { "Private", "Public" };
-				return t;
+				return new string[] { "Private", "Public" };
 			}
 		}
 		public static string[] AccountStatuses
 		{
 			get
 			{
-				string[] a = new string[] { "NotRegistered", "Valid", "About to Expire", "Expired", "Disabled" };
-				return a;
+				return new string[] { "NotRegistered", "Valid", "About to Expire", "Expired", "Disabled" };
 			}
 		}
 

@@ -158,7 +158,7 @@ namespace FenviVo.Net
                 // can wait on it before the first send; otherwise it is bound to that port.
                 _socket = (_localPort == 0
                             ? new UdpClientEx(new IPEndPoint(IPAddress.Any, 0))
-                            : new UdpClientEx((ushort)_localPort));
+                            : new UdpClientEx(_localPort));
                 // Threads start only after _socket exists, because the receiver loop exits at once
                 // while _socket is null.
                 status = StartThreads();
