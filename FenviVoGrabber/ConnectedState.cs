@@ -69,22 +69,22 @@ namespace FenviVo.Grabber
 					}
 					break;
                 case GrabberActivationReq.ID :
-                    GrabberActivationReq liveReq = new GrabberActivationReq(e.Data);
-                    if ( liveReq.IsValid ) {
+                    GrabberActivationReq activationReq = new GrabberActivationReq(e.Data);
+                    if ( activationReq.IsValid ) {
                         foreach ( Grabber grabber in _app.Grabbers ) {
-                            if ( grabber.Guid.ToString().ToUpper().Equals(liveReq.Grabber.ToUpper()) ) {
-                                switch ( liveReq.Mode ) {
+                            if ( grabber.Guid.ToString().ToUpper().Equals(activationReq.Grabber.ToUpper()) ) {
+                                switch ( activationReq.Mode ) {
                                     case eMode.mOn :
                                         if ( (eGrabberState.sIdle == grabber.State) ||
                                              (eGrabberState.sError == grabber.State) ) {
-                                            if ( (eOriginatorType.oSystemAdministrator == liveReq.OriginatorType) ||
+                                            if ( (eOriginatorType.oSystemAdministrator == activationReq.OriginatorType) ||
                                                  _app.CanGrabberBeStarted(grabber) ) {
-                                                grabber.Profile.SaveCapture = liveReq.Capture;
+                                                grabber.Profile.SaveCapture = activationReq.Capture;
                                                 grabber.Start();
                                                 _app.DistributeGrabberActivationReport(grabber, eMode.mOn, eActivationType.aRemote);
                                             } else {
                                                 _app.NetHandler.SendMessageToPresenceServer( new TunnelTransporter(
-                                                    eOriginatorType.oGrabber, liveReq.OriginatorIP,
+                                                    eOriginatorType.oGrabber, activationReq.OriginatorIP,
                                                     new GrabberActivationResp( eOriginatorType.oGrabber, grabber.Guid.ToString().ToUpper(), eGrabberState.sError,
                                                     "Cannot start due to the service policy (simultaneous cameras quantity or quality level)" ).Serialize()));
                                                 return;
@@ -97,7 +97,7 @@ namespace FenviVo.Grabber
                                         break;
                                 }
                                 _app.NetHandler.SendMessageToPresenceServer( new TunnelTransporter(
-                                    eOriginatorType.oGrabber, liveReq.OriginatorIP,
+                                    eOriginatorType.oGrabber, activationReq.OriginatorIP,
                                     new GrabberActivationResp( eOriginatorType.oGrabber, grabber.Guid.ToString().ToUpper(), grabber.State,
                                     grabber.LastErrorDescription ).Serialize()));
                                 break;

@@ -38,7 +38,7 @@ namespace FenviVo.Grabber
 		
 		private const String PROFILE_DB_FILE = "grabprofdb.xml";
 		// interval between pings in ms
-		private const int INTERVAL_BEETWEEN_PINGS = 2 * 1000; 
+		private const int INTERVAL_BETWEEN_PINGS = 2 * 1000; 
 		// if server does not reply with pong for this period
 		// client assumes that server is missing (timeout in ms)
 		private const int PRESENCE_SERVER_ABSENCE_TIMEOUT = 5*1000;
@@ -50,7 +50,7 @@ namespace FenviVo.Grabber
 		
 		private static GrabControl _this = null;
 		
-		private TimeSpan BETWIXT_GRABBERS_START_INTERVAL = new TimeSpan(0,0,0,0,10);
+		private TimeSpan INTERVAL_BETWEEN_GRABBER_STARTS = new TimeSpan(0,0,0,0,10);
 		
 		private AppState _state;
 		private Settings _settings;
@@ -426,7 +426,7 @@ namespace FenviVo.Grabber
 					if(eGrabberState.sIdle == g.State)
 					{
 						DateTime now = DateTime.Now;
-						if(now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
+						if(now.Subtract(INTERVAL_BETWEEN_GRABBER_STARTS).CompareTo(_lastGrabberStarted) >= 0)
 						{
 							Logger.WriteLog(String.Format("scheduler starts grabber {0}", g.Profile.Grabber));
 							g.Start();
@@ -439,7 +439,7 @@ namespace FenviVo.Grabber
 					if(eGrabberState.sRunning == g.State)
 					{
 						DateTime now = DateTime.Now;
-						if(now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
+						if(now.Subtract(INTERVAL_BETWEEN_GRABBER_STARTS).CompareTo(_lastGrabberStarted) >= 0)
 						{
 							Logger.WriteLog(String.Format("scheduler stops grabber {0}", g.Profile.Grabber));
 							g.Stop();
@@ -540,15 +540,15 @@ namespace FenviVo.Grabber
 				Yield y = _settings.ServicePolicy.GetYield(_settings.User.ServiceType);
 				if(y.MaximumBitrate >= int.Parse(grabber.Profile.EncoderProfile.Key))
 				{
-					int nRuningGrabbers = 0;
+					int nRunningGrabbers = 0;
 					foreach(Grabber g in _grabbers)
 					{
 						if(eGrabberState.sIdle != g.State && eGrabberState.sError != g.State)
 						{
-							nRuningGrabbers++;
+							nRunningGrabbers++;
 						}
 					}
-					if(nRuningGrabbers < y.SimultaneousBroadcast)
+					if(nRunningGrabbers < y.SimultaneousBroadcast)
 					{
 						return true;
 					}

@@ -100,7 +100,7 @@ namespace FenviVo.Grabber
 			xOffset += _btnStop.Width + 2;
 
 			_btnShowBroadcasted = new GradientButton("Show");
-			_btnShowBroadcasted.Click += new EventHandler(OnBtnShowroadcasted);
+			_btnShowBroadcasted.Click += new EventHandler(OnBtnShowBroadcasted);
 			_btnShowBroadcasted.Location = new Point(xOffset, yOffset);
 			this.Controls.Add(_btnShowBroadcasted);
 			xOffset += _btnShowBroadcasted.Width + 2;
@@ -439,7 +439,7 @@ namespace FenviVo.Grabber
 		{
 		}
 
-		private void OnBtnShowroadcasted(object sender, EventArgs e)
+		private void OnBtnShowBroadcasted(object sender, EventArgs e)
 		{
 			try
 			{

@@ -94,19 +94,17 @@ namespace FenviVo.Grabber
 					nodeEncoderProfile.InnerText = profile.EncoderProfile.Value;
 					nodeParent.AppendChild(nodeEncoderProfile);
 
-					// The variable name is misleading, but this element holds save_capture; the
-					// grabber element follows.
-					XmlElement	nodeGrabber = doc.CreateElement(NODE_SAVE_CAPTURE);
-					nodeGrabber.InnerText = profile.SaveCapture.ToString();
-					nodeParent.AppendChild(nodeGrabber);
+					XmlElement	nodeSaveCapture = doc.CreateElement(NODE_SAVE_CAPTURE);
+					nodeSaveCapture.InnerText = profile.SaveCapture.ToString();
+					nodeParent.AppendChild(nodeSaveCapture);
 
 					XmlElement	nodeCaptureDir = doc.CreateElement(NODE_CAPTURE_DIR);
 					nodeCaptureDir.InnerText = profile.CaptureDir;
 					nodeParent.AppendChild(nodeCaptureDir);
 
-					XmlElement	nodeGrabProfile = doc.CreateElement(NODE_GRABBER);
-					nodeGrabProfile.InnerText = profile.Grabber;
-					nodeParent.AppendChild(nodeGrabProfile);
+					XmlElement	nodeGrabber = doc.CreateElement(NODE_GRABBER);
+					nodeGrabber.InnerText = profile.Grabber;
+					nodeParent.AppendChild(nodeGrabber);
 				}
 
 				XmlTextWriter writer = new XmlTextWriter(_file, Encoding.UTF8);

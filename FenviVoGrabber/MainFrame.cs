@@ -53,11 +53,11 @@ namespace FenviVo.Grabber
 		private System.Windows.Forms.MenuItem _menuItemShowWindow;
 		private System.Windows.Forms.MenuItem _menuItemManual;
 		private System.Windows.Forms.MenuItem _menuItemHomepage;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem _menuItemHelpSeparator;
 		private System.Windows.Forms.MenuItem _menuItemSupport;
 		private System.Windows.Forms.PictureBox _imageHolderLogo;
 		private System.Windows.Forms.MenuItem _menuItemPreferences;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem _menuItemFileSeparator;
 		// single instance flag
 		private static System.Threading.Mutex _singleInstanceFlag;
 		// WM
@@ -310,10 +310,10 @@ namespace FenviVo.Grabber
 			this._menu = new System.Windows.Forms.MainMenu();
 			this._menuItemFile = new System.Windows.Forms.MenuItem();
 			this._menuItemPreferences = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this._menuItemFileSeparator = new System.Windows.Forms.MenuItem();
 			this._menuItemHelp = new System.Windows.Forms.MenuItem();
 			this._menuItemAbout = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this._menuItemHelpSeparator = new System.Windows.Forms.MenuItem();
 			this._menuItemManual = new System.Windows.Forms.MenuItem();
 			this._menuItemHomepage = new System.Windows.Forms.MenuItem();
 			this._menuItemSupport = new System.Windows.Forms.MenuItem();
@@ -340,7 +340,7 @@ namespace FenviVo.Grabber
 			this._menuItemFile.Index = 0;
 			this._menuItemFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this._menuItemPreferences,
-				this.menuItem2});
+				this._menuItemFileSeparator});
 			this._menuItemFile.Text = "&File";
 			//
 			// _menuItemPreferences
@@ -349,17 +349,17 @@ namespace FenviVo.Grabber
 			this._menuItemPreferences.Text = "&Preferences";
 			this._menuItemPreferences.Click += new System.EventHandler(this.OnMenuPreferences);
 			//
-			// menuItem2
+			// _menuItemFileSeparator
 			//
-			this.menuItem2.Index = 1;
-			this.menuItem2.Text = "-";
+			this._menuItemFileSeparator.Index = 1;
+			this._menuItemFileSeparator.Text = "-";
 			//
 			// _menuItemHelp
 			//
 			this._menuItemHelp.Index = 1;
 			this._menuItemHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this._menuItemAbout,
-				this.menuItem1,
+				this._menuItemHelpSeparator,
 				this._menuItemManual,
 				this._menuItemHomepage,
 				this._menuItemSupport});
@@ -371,10 +371,10 @@ namespace FenviVo.Grabber
 			this._menuItemAbout.Text = "&About";
 			this._menuItemAbout.Click += new System.EventHandler(this.OnMenuAbout);
 			//
-			// menuItem1
+			// _menuItemHelpSeparator
 			//
-			this.menuItem1.Index = 1;
-			this.menuItem1.Text = "-";
+			this._menuItemHelpSeparator.Index = 1;
+			this._menuItemHelpSeparator.Text = "-";
 			//
 			// _menuItemManual
 			//
@@ -449,14 +449,14 @@ namespace FenviVo.Grabber
 		{
 			// ensure only one single copy of
 			// this application is running
-			bool CurrentlyRunning;
+			bool createdNew;
 			// flag to block another instance of this app
 			_singleInstanceFlag = new System.Threading.Mutex(true, "fenvivograbber",
-			        out CurrentlyRunning);
+			        out createdNew);
 			// The out flag is true only when this process created and now owns the named mutex.
 			// The static field keeps the mutex referenced for the whole run so the single-instance
 			// hold lasts until exit.
-			if (CurrentlyRunning) {
+			if (createdNew) {
 				MainFrame frame = new MainFrame();
 				// Run the application
 				System.Windows.Forms.Application.Run(frame);

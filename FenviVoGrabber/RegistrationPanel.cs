@@ -32,10 +32,10 @@ namespace FenviVo.Grabber
 		private System.Windows.Forms.ComboBox _cmbGender;
 		private System.Windows.Forms.ComboBox _cmbCountry;
 		private System.Windows.Forms.Button _btnRegister;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label _lblLoginSuffix;
 		private System.Windows.Forms.ComboBox _cmbAccessType;
 		private System.Windows.Forms.Label _lblAccessType;
-		private System.Windows.Forms.TextBox textBox1;
+		private System.Windows.Forms.TextBox _txtLoginBackground;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -76,7 +76,7 @@ namespace FenviVo.Grabber
 		private void InitializeComponent()
 		{
 			this._groupBox = new System.Windows.Forms.GroupBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this._lblLoginSuffix = new System.Windows.Forms.Label();
 			this._cmbCountry = new System.Windows.Forms.ComboBox();
 			this._cmbGender = new System.Windows.Forms.ComboBox();
 			this._lblCountry = new System.Windows.Forms.Label();
@@ -95,7 +95,7 @@ namespace FenviVo.Grabber
 			this._lblLogin = new System.Windows.Forms.Label();
 			this._lblAccessType = new System.Windows.Forms.Label();
 			this._cmbAccessType = new System.Windows.Forms.ComboBox();
-			this.textBox1 = new System.Windows.Forms.TextBox();
+			this._txtLoginBackground = new System.Windows.Forms.TextBox();
 			this._btnRegister = new System.Windows.Forms.Button();
 			this._groupBox.SuspendLayout();
 			this.SuspendLayout();
@@ -103,7 +103,7 @@ namespace FenviVo.Grabber
 			// _groupBox
 			// 
 			this._groupBox.BackColor = System.Drawing.SystemColors.Control;
-			this._groupBox.Controls.Add(this.label1);
+			this._groupBox.Controls.Add(this._lblLoginSuffix);
 			this._groupBox.Controls.Add(this._cmbCountry);
 			this._groupBox.Controls.Add(this._cmbGender);
 			this._groupBox.Controls.Add(this._lblCountry);
@@ -122,7 +122,7 @@ namespace FenviVo.Grabber
 			this._groupBox.Controls.Add(this._lblLogin);
 			this._groupBox.Controls.Add(this._lblAccessType);
 			this._groupBox.Controls.Add(this._cmbAccessType);
-			this._groupBox.Controls.Add(this.textBox1);
+			this._groupBox.Controls.Add(this._txtLoginBackground);
 			this._groupBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this._groupBox.Location = new System.Drawing.Point(14, 8);
 			this._groupBox.Name = "_groupBox";
@@ -131,16 +131,16 @@ namespace FenviVo.Grabber
 			this._groupBox.TabStop = false;
 			this._groupBox.Text = "Registration Info";
 			// 
-			// label1
+			// _lblLoginSuffix
 			// 
-			this.label1.BackColor = System.Drawing.SystemColors.Window;
-			this.label1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(204)));
-			this.label1.Location = new System.Drawing.Point(292, 35);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(93, 15);
-			this.label1.TabIndex = 15;
-			this.label1.Text = "@members.example";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this._lblLoginSuffix.BackColor = System.Drawing.SystemColors.Window;
+			this._lblLoginSuffix.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(204)));
+			this._lblLoginSuffix.Location = new System.Drawing.Point(292, 35);
+			this._lblLoginSuffix.Name = "_lblLoginSuffix";
+			this._lblLoginSuffix.Size = new System.Drawing.Size(93, 15);
+			this._lblLoginSuffix.TabIndex = 15;
+			this._lblLoginSuffix.Text = "@members.example";
+			this._lblLoginSuffix.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// _cmbCountry
 			// 
@@ -334,14 +334,14 @@ namespace FenviVo.Grabber
 			this._cmbAccessType.TabIndex = 3;
 			this._cmbAccessType.KeyUp += new System.Windows.Forms.KeyEventHandler(this.OnKeyUp);
 			// 
-			// textBox1
+			// _txtLoginBackground
 			// 
-			this.textBox1.BackColor = System.Drawing.SystemColors.Window;
-			this.textBox1.Location = new System.Drawing.Point(190, 33);
-			this.textBox1.Name = "textBox1";
-			this.textBox1.Size = new System.Drawing.Size(197, 20);
-			this.textBox1.TabIndex = 42;
-			this.textBox1.Text = "";
+			this._txtLoginBackground.BackColor = System.Drawing.SystemColors.Window;
+			this._txtLoginBackground.Location = new System.Drawing.Point(190, 33);
+			this._txtLoginBackground.Name = "_txtLoginBackground";
+			this._txtLoginBackground.Size = new System.Drawing.Size(197, 20);
+			this._txtLoginBackground.TabIndex = 42;
+			this._txtLoginBackground.Text = "";
 			// 
 			// _btnRegister
 			// 

@@ -143,14 +143,14 @@ namespace FenviVo.Grabber
 				XmlNode node = doc.CreateElement("user_inf");
 				doc.DocumentElement.AppendChild(node);
 
-                XmlNode nodeCline = null;
-                nodeCline = doc.CreateElement("login");
-                nodeCline.InnerText = _user.Login;
-                node.AppendChild(nodeCline);
+                XmlNode subNode = null;
+                subNode = doc.CreateElement("login");
+                subNode.InnerText = _user.Login;
+                node.AppendChild(subNode);
 
-                nodeCline = doc.CreateElement("psw");
-                nodeCline.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(_user.Password), null, DataProtectionScope.CurrentUser));
-                node.AppendChild(nodeCline);
+                subNode = doc.CreateElement("psw");
+                subNode.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(_user.Password), null, DataProtectionScope.CurrentUser));
+                node.AppendChild(subNode);
 
 				using(XmlTextWriter writer = new XmlTextWriter(_fileName, System.Text.Encoding.UTF8))
 				{

@@ -22,7 +22,7 @@ namespace FenviVo.Common
 			this._lblLogin = new System.Windows.Forms.Label();
 			this._lblPassword = new System.Windows.Forms.Label();
 			this._txtPassword = new System.Windows.Forms.TextBox();
-			this.textBox1 = new System.Windows.Forms.TextBox();
+			this._txtLoginBackground = new System.Windows.Forms.TextBox();
 			this._lblLoginSuffix = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
@@ -89,13 +89,13 @@ namespace FenviVo.Common
 			this._txtPassword.TextChanged += new System.EventHandler(this.OnTextChanged);
 			this._txtPassword.KeyUp += new System.Windows.Forms.KeyEventHandler(this.OnKeyUp);
 			// 
-			// textBox1
+			// _txtLoginBackground
 			// 
-			this.textBox1.Location = new System.Drawing.Point(208, 41);
-			this.textBox1.Name = "textBox1";
-			this.textBox1.Size = new System.Drawing.Size(96, 20);
-			this.textBox1.TabIndex = 7;
-			this.textBox1.Text = "";
+			this._txtLoginBackground.Location = new System.Drawing.Point(208, 41);
+			this._txtLoginBackground.Name = "_txtLoginBackground";
+			this._txtLoginBackground.Size = new System.Drawing.Size(96, 20);
+			this._txtLoginBackground.TabIndex = 7;
+			this._txtLoginBackground.Text = "";
 			// 
 			// _lblLoginSuffix
 			// 
@@ -115,7 +115,7 @@ namespace FenviVo.Common
 			this.CancelButton = this._btnCancel;
 			this.ClientSize = new System.Drawing.Size(320, 157);
 			this.Controls.Add(this._lblLoginSuffix);
-			this.Controls.Add(this.textBox1);
+			this.Controls.Add(this._txtLoginBackground);
 			this.Controls.Add(this._txtPassword);
 			this.Controls.Add(this._txtLogin);
 			this.Controls.Add(this._lblPassword);
@@ -143,7 +143,7 @@ namespace FenviVo.Common
 		private Label _lblLogin;
 		private Label _lblPassword;
 		private TextBox _txtPassword;
-		private TextBox textBox1;
+		private TextBox _txtLoginBackground;
 		private Label _lblLoginSuffix;
 		#endregion
 

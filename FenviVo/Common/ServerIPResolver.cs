@@ -46,11 +46,11 @@ namespace FenviVo.Common
 				}
 				System.Xml.XmlNode node = Util.GetXmlNode(xmlDoc, PresenceServer.NODE_SERVER);
 				// A host name with several DNS addresses yields several endpoints.
-				IPAddress[] adresses = Dns.GetHostByName(Util.GetXmlNodeData(node, _server + "/ip/address")).AddressList;
-				_ip = new IPEndPoint[adresses.Length];
+				IPAddress[] addresses = Dns.GetHostByName(Util.GetXmlNodeData(node, _server + "/ip/address")).AddressList;
+				_ip = new IPEndPoint[addresses.Length];
 				for (int i = 0; i < _ip.Length; i++) 
 				{
-					_ip[i] = new IPEndPoint(adresses[i], int.Parse(Util.GetXmlNodeData(node, _server + "/ip/port")));
+					_ip[i] = new IPEndPoint(addresses[i], int.Parse(Util.GetXmlNodeData(node, _server + "/ip/port")));
 					Console.WriteLine("IP resolver {0}: resolved - {1}", _server, _ip[i]);				}
 				// The constructors ignore this result. IP stays null when the download or the DNS
 				// lookup fails.

@@ -19,7 +19,7 @@ namespace FenviVo.Net
         /// Binds the client to the given local port, so incoming datagrams on that port reach
         /// Receive.
         /// </summary>
-        public UdpClientEx(ushort locaPort) : base(locaPort) { }
+        public UdpClientEx(ushort localPort) : base(localPort) { }
         /// <summary>
         /// Uses an unbound client; the system picks a local port on the first send.
         /// </summary>
