@@ -403,7 +403,7 @@ namespace FenviVo.Grabber
 			_btnStart.Enabled	= _btnProfile.Enabled = idle;
 			_btnStop.Enabled	= !idle;
 			// Show depends only on the grabber's own current state, not on the idle flag. It is
-			// enabled only while transferring.
+			// enabled only while running.
 			_btnShowBroadcasted.Enabled		= ((eGrabberState.sRunning == _grabber.State));
 
 		}

@@ -4,7 +4,7 @@ using System.Xml;
 namespace FenviVo.Generic
 {
 	/// <summary>
-	/// XML reading and small conversions shared by every part.
+	/// XML reading and small conversions shared by the library and the program.
 	/// </summary>
 	public class Util
 	{
