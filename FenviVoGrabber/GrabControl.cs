@@ -349,9 +349,9 @@ namespace FenviVo.Grabber
 			_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.oGrabber, _settings.User.Login, statuses, ""));
 		}
 		
-		public void DistributeGrabberActivationReport(Grabber g, eMode mode, eActivationType activeType)
+		public void DistributeGrabberActivationReport(Grabber g, eMode mode, eActivationType activationType)
 		{
-			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(eOriginatorType.oGrabber, g.Profile.Alias, activeType, mode, int.Parse(g.Profile.EncoderProfile.Key)));
+			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(eOriginatorType.oGrabber, g.Profile.Alias, activationType, mode, int.Parse(g.Profile.EncoderProfile.Key)));
 		}
 		
 		public bool SendRegistrationRequest(UserInfo user)
