@@ -136,7 +136,7 @@ namespace FenviVo.Net {
 		//
 		protected System.Timers.Timer _tmrInactivityDetection = null;
 		protected bool _isInactivityDetectionTimerActive = false;
-		protected DateTime _lastSendReceiveOccuredAt = DateTime.Now;
+		protected DateTime _lastSendReceiveOccurredAt = DateTime.Now;
 		//
 		protected TimeSpan _timeToLive = TimeSpan.MaxValue;
 		protected bool _reportErrors = true;
@@ -146,7 +146,7 @@ namespace FenviVo.Net {
 		//
 		protected void OnInactivityDetectionTimerEvent(object source, ElapsedEventArgs e) {
 			if(_isInactivityDetectionTimerActive)
-				if(0 > _timeToLive.CompareTo(DateTime.Now.Subtract(_lastSendReceiveOccuredAt))) {
+				if(0 > _timeToLive.CompareTo(DateTime.Now.Subtract(_lastSendReceiveOccurredAt))) {
 					Logger.WriteLog(ToString() + "self uninitialization due to the TTL (" + _timeToLive.ToString() + ")", Logger.LL_DBG_EXT);
 					_isInactivityDetectionTimerActive = false;
 					UnInit();

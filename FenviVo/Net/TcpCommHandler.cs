@@ -76,7 +76,7 @@ namespace FenviVo.Net {
 							byte[] outBuffLengthBytes = BitConverter.GetBytes(outBuff.Length);
 							_socket.GetStream().Write(outBuffLengthBytes, 0, outBuffLengthBytes.Length);
 							_socket.GetStream().Write(outBuff, 0, outBuff.Length);
-							_lastSendReceiveOccuredAt = DateTime.Now;
+							_lastSendReceiveOccurredAt = DateTime.Now;
 							//
 						} catch(Exception e) {
 							_isActive = false;
@@ -116,7 +116,7 @@ namespace FenviVo.Net {
 								readCount_ = stream_.Read(chunk_, 0, Math.Min(chunk_.Length, receivedMsgSize - totalReadCount_));
 								msgStream_.Write(chunk_, 0, readCount_);
 								totalReadCount_ += readCount_;
-								_lastSendReceiveOccuredAt = DateTime.Now;
+								_lastSendReceiveOccurredAt = DateTime.Now;
 							} while(receivedMsgSize > totalReadCount_ && readCount_ > 0);
 							byte[] inBuff = msgStream_.ToArray();
 							// a message cut short by the peer's close is not passed on

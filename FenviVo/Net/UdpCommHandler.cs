@@ -78,7 +78,7 @@ namespace FenviVo.Net
                                 _socket.Send(msgBytes, msgBytes.Length, remoteEP);  // blocking
                                 // Updated only after a successful send, so a failed send leaves
                                 // the last activity time unchanged.
-                                this._lastSendReceiveOccuredAt = DateTime.Now;
+                                this._lastSendReceiveOccurredAt = DateTime.Now;
                             }
                             catch (Exception e)
                             {
@@ -124,7 +124,7 @@ namespace FenviVo.Net
                             DispatchEvent(new NetEventArgs(msgBytes, remoteEP));
                             // Set after dispatch, so a slow listener delays the recorded receive
                             // time.
-                            this._lastSendReceiveOccuredAt = DateTime.Now;
+                            this._lastSendReceiveOccurredAt = DateTime.Now;
                         }
                     }
                 }
